@@ -1,5 +1,8 @@
 using LanvoVik.DTOs.Admin;
+using LanvoVik.DTOs.Common;
 using LanvoVik.DTOs.Users;
+
+namespace LanvoVik.Services.Admin;
 
 /// <summary>
 /// Service interface for Admin Portal operations

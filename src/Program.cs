@@ -11,7 +11,6 @@ using LanvoVik.Repositories.Basic;
 using LanvoVik.Repositories.Assessment; 
 using LanvoVik.Repositories.Staff; 
 using LanvoVik.Repositories.Staff.Timetable;
-using LanvoVik.Repositories.Family;
 using LanvoVik.Repositories.Parents;
 using LanvoVik.Repositories.Attendance;
 using LanvoVik.Repositories.Master;
@@ -173,10 +172,11 @@ try
     builder.Services.AddSingleton<LanvoVik.Services.StoredProcedureUpdater>();
     builder.Services.AddScoped<LanvoVik.Services.DatabaseInitializationService>();
 
+    builder.Services.AddHostedService<StartupInitializationService>();
+
     // ✅ Only Schedule Auto Update When Running as Windows Service
     if (isWindowsService)
     {
-        builder.Services.AddHostedService<StartupInitializationService>();
         builder.Services.AddSingleton<LanvoVik.Services.Updates.ApiAutoUpdateService>();
         builder.Services.AddHostedService<LanvoVik.Services.Updates.ApiAutoUpdateHostedService>();
     }

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using LanvoVik.DTOs.Admin;
+using LanvoVik.DTOs.Common;
 using LanvoVik.DTOs.Comment;
 using LanvoVik.Services;
 

@@ -29,7 +29,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting parents");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<ParentDTO>>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<ParentDTO>>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -45,7 +45,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<ParentDTO>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<ParentDTO>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -61,7 +61,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting parents for student {StudentNumber}", studentNumber);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -77,7 +77,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting students for parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -86,7 +86,7 @@ namespace LanvoVik.Controllers
         {
             try
             {
-                if (!ModelState.IsValid) return BadRequest(DTOs.Admin.ApiResponseDTO<int>.Error("Invalid parent data."));
+                if (!ModelState.IsValid) return BadRequest(DTOs.Common.ApiResponseDTO<int>.Error("Invalid parent data."));
                 var response = await _parentService.CreateParentAsync(dto);
                 if (!response.Success) return BadRequest(response);
                 return Ok(response);
@@ -94,7 +94,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error creating parent");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<int>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<int>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -103,7 +103,7 @@ namespace LanvoVik.Controllers
         {
             try
             {
-                if (!ModelState.IsValid) return BadRequest(DTOs.Admin.ApiResponseDTO<bool>.Error("Invalid parent-student data."));
+                if (!ModelState.IsValid) return BadRequest(DTOs.Common.ApiResponseDTO<bool>.Error("Invalid parent-student data."));
                 var response = await _parentService.AddExistingParentToStudentAsync(id, dto);
                 if (!response.Success) return BadRequest(response);
                 return Ok(response);
@@ -111,7 +111,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error linking parent {ParentId} to student", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -121,7 +121,7 @@ namespace LanvoVik.Controllers
             try
             {
                 dto.ParentId = id;
-                if (!ModelState.IsValid) return BadRequest(DTOs.Admin.ApiResponseDTO<bool>.Error("Invalid parent data."));
+                if (!ModelState.IsValid) return BadRequest(DTOs.Common.ApiResponseDTO<bool>.Error("Invalid parent data."));
                 var response = await _parentService.UpdateParentAsync(dto);
                 if (!response.Success) return BadRequest(response);
                 return Ok(response);
@@ -129,7 +129,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error updating parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -145,7 +145,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error updating parent-student relationship {Id}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -161,7 +161,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error setting primary parent {Id}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -177,7 +177,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error removing parent-student relationship {Id}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -193,7 +193,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error restoring parent-student relationship {Id}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -209,7 +209,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error restoring parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -225,7 +225,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error deactivating parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred: " + ex.Message));
             }
         }
 
@@ -254,7 +254,7 @@ namespace LanvoVik.Controllers
         {
             try
             {
-                if (!ModelState.IsValid) return BadRequest(DTOs.Admin.ApiResponseDTO<OnlineParentDTO>.Error("Invalid parent registration data."));
+                if (!ModelState.IsValid) return BadRequest(DTOs.Common.ApiResponseDTO<OnlineParentDTO>.Error("Invalid parent registration data."));
                 var response = await _parentService.OnlineParentRegisterAsync(dto);
                 if (!response.Success) return BadRequest(response);
                 return Ok(response);
@@ -262,7 +262,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error registering online parent");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<OnlineParentDTO>.Error("An error occurred during parent registration."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<OnlineParentDTO>.Error("An error occurred during parent registration."));
             }
         }
 
@@ -271,7 +271,7 @@ namespace LanvoVik.Controllers
         {
             try
             {
-                if (!ModelState.IsValid) return BadRequest(DTOs.Admin.ApiResponseDTO<OnlineParentDTO>.Error("Invalid login data."));
+                if (!ModelState.IsValid) return BadRequest(DTOs.Common.ApiResponseDTO<OnlineParentDTO>.Error("Invalid login data."));
                 var response = await _parentService.OnlineParentLoginAsync(dto);
                 if (!response.Success) return Unauthorized(response);
                 return Ok(response);
@@ -279,7 +279,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error during online parent login");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<OnlineParentDTO>.Error("An error occurred during login."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<OnlineParentDTO>.Error("An error occurred during login."));
             }
         }
 
@@ -295,7 +295,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting online parent profile {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<OnlineParentDTO>.Error("An error occurred while loading the parent profile."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<OnlineParentDTO>.Error("An error occurred while loading the parent profile."));
             }
         }
 
@@ -311,7 +311,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting authorized students for parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred while loading authorized students."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred while loading authorized students."));
             }
         }
 
@@ -327,7 +327,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error loading parent dashboard {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<ParentDashboardDTO>.Error("An error occurred while loading the parent dashboard."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<ParentDashboardDTO>.Error("An error occurred while loading the parent dashboard."));
             }
         }
 
@@ -343,7 +343,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting pending student requests for parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred while loading student requests."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred while loading student requests."));
             }
         }
 
@@ -359,7 +359,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting pending online parent registrations");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<OnlineParentDTO>>.Error("An error occurred while loading pending registrations."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<OnlineParentDTO>>.Error("An error occurred while loading pending registrations."));
             }
         }
 
@@ -375,7 +375,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error getting pending online student requests");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred while loading pending student requests."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<List<ParentStudentDTO>>.Error("An error occurred while loading pending student requests."));
             }
         }
 
@@ -391,7 +391,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error approving online parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while approving the parent."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while approving the parent."));
             }
         }
 
@@ -407,7 +407,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error rejecting online parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while rejecting the parent."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while rejecting the parent."));
             }
         }
 
@@ -416,7 +416,7 @@ namespace LanvoVik.Controllers
         {
             try
             {
-                if (!ModelState.IsValid) return BadRequest(DTOs.Admin.ApiResponseDTO<bool>.Error("Invalid student request."));
+                if (!ModelState.IsValid) return BadRequest(DTOs.Common.ApiResponseDTO<bool>.Error("Invalid student request."));
                 var response = await _parentService.OnlineParentRequestStudentAsync(id, dto);
                 if (!response.Success) return BadRequest(response);
                 return Ok(response);
@@ -424,7 +424,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error requesting student access for parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while requesting student access."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while requesting student access."));
             }
         }
 
@@ -440,7 +440,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error approving student request {ParentStudentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while approving student access."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while approving student access."));
             }
         }
 
@@ -456,7 +456,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error rejecting student request {ParentStudentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while rejecting student access."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while rejecting student access."));
             }
         }
 
@@ -472,7 +472,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error revoking student authorization {ParentStudentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while revoking student access."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while revoking student access."));
             }
         }
 
@@ -488,7 +488,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error cancelling student request {ParentStudentId}", parentStudentId);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while cancelling the request."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while cancelling the request."));
             }
         }
 
@@ -504,7 +504,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error changing password for parent {ParentId}", id);
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<bool>.Error("An error occurred while changing the password."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<bool>.Error("An error occurred while changing the password."));
             }
         }
 
@@ -520,7 +520,7 @@ namespace LanvoVik.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error expiring pending parent registrations");
-                return StatusCode(500, DTOs.Admin.ApiResponseDTO<int>.Error("An error occurred while expiring registrations."));
+                return StatusCode(500, DTOs.Common.ApiResponseDTO<int>.Error("An error occurred while expiring registrations."));
             }
         }
     }

@@ -1,4 +1,3 @@
-using LanvoVik.Services.ChangeTracking;
 
 namespace LanvoVik.Helpers
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using LanvoVik.DTOs.Admin;
+using LanvoVik.DTOs.Common;
 using LanvoVik.DTOs.Comment;
 using LanvoVik.Models;
 using LanvoVik.Repositories;

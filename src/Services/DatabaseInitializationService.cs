@@ -117,7 +117,8 @@ END";
                     CREATE TABLE dbo.ScriptHashes
                     (
                         ScriptName NVARCHAR(255) PRIMARY KEY,
-                        ScriptHash NVARCHAR(64) NOT NULL
+                        ScriptHash NVARCHAR(64) NOT NULL,
+                        LastUpdated DATETIME2 NULL
                     );
                 END;
                 ";

@@ -275,6 +275,9 @@ namespace LanvoVik.Services
                 .Take(batchSize)
                 .ToListAsync();
 
+            // Move the anchor past what this pull delivered; SyncAsync saves it with the client state.
+            if (anchor != null && changes.Count > 0) anchor.LastSyncTime = changes[^1].ChangedAt;
+
             return changes.Select(c => new ServerChange
             {
                 ChangeId = c.ChangeId,

@@ -61,7 +61,7 @@ namespace LanvoVik.Controllers.Assessment
                     academicYear,
                     term,
                     className: null,
-                    categories: null);
+                    stream: null);
 
             return Ok(ApiResponseDTO<DashboardStatsDTO>.Ok(result));
         }

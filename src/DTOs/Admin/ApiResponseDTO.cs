@@ -16,6 +16,10 @@ namespace LanvoVik.DTOs.Admin
 
 
 
+}
+
+namespace LanvoVik.DTOs.Common
+{
     // ============ API RESPONSE WRAPPER ============
 
     public class ApiResponseDTO<T>
@@ -34,6 +38,8 @@ namespace LanvoVik.DTOs.Admin
         
         // Shorthand properties for backward compatibility
         public bool IsSuccess { get; set; }
+
+        public DateTime Timestamp { get; set; } = DateTime.UtcNow;
         
         // Factory method for quick success response
         public static ApiResponseDTO<T> Ok(T data, string message = "Operation successful")
@@ -65,6 +71,22 @@ namespace LanvoVik.DTOs.Admin
                 Errors = new List<string> { errorMessage }
             };
         }
+
+        public static ApiResponseDTO<T> Fail(string errorMessage, List<string>? errors = null)
+        {
+            var response = Error(errorMessage);
+            if (errors != null) response.Errors = errors;
+            return response;
+        }
+
+        public static ApiResponseDTO<T> NotFound(string message) => Error(message);
+    }
+
+    public class ApiResponse
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; } = string.Empty;
+        public object? Data { get; set; }
     }
 }
 

@@ -1,3 +1,5 @@
+using LanvoVik.DTOs.Master;
+
 namespace LanvoVik.DTOs.Assessment;
 
 /// <summary>

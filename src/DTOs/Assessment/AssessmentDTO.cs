@@ -50,6 +50,18 @@ public class AssessmentConfigurationPaperDTO
     public DateTime ModifiedDate { get; set; }
 }
 
+public class AssessmentConfigurationPaperSaveDTO
+{
+    /// <summary>
+    /// Null adds the paper to the configuration; a value updates the existing link.
+    /// </summary>
+    public int? ConfigurationPaperId { get; set; }
+    public int AssessmentConfigurationId { get; set; }
+    public int PaperId { get; set; }
+    public int DisplayOrder { get; set; } = 1;
+    public bool IsActive { get; set; } = true;
+}
+
 /// <summary>
 /// A scored or calculated part of a configured paper.
 /// </summary>

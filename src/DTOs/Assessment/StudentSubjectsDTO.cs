@@ -40,3 +40,24 @@ public class SubjectOptionDTO
 
     public bool IsSelected { get; set; }
 }
+
+/// <summary>
+/// Subject choices of several students of one class for one term, saved together.
+/// </summary>
+public class BulkSubjectSelectionDTO
+{
+    public string AcademicYear { get; set; } = string.Empty;
+    public string Term { get; set; } = string.Empty;
+    public string ClassName { get; set; } = string.Empty;
+    public List<SubjectSelectionDTO> Students { get; set; } = new();
+}
+
+/// <summary>
+/// An optional subject offered to a student, flagged when the student has chosen it.
+/// </summary>
+public class OptionalSubjectDTO
+{
+    public string SubjectCode { get; set; } = string.Empty;
+    public string SubjectName { get; set; } = string.Empty;
+    public bool IsSelected { get; set; }
+}

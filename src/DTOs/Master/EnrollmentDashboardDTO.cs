@@ -34,6 +34,20 @@ public sealed class EnrollmentDashboardStudentDto
 }
 
 /// <summary>
+/// Head counts and admission counts for the first result set of the enrollment dashboard.
+/// </summary>
+public sealed class EnrollmentDashboardSummaryDto
+{
+    public int TotalStudents { get; set; }
+    public int ActiveStudents { get; set; }
+    public int InactiveStudents { get; set; }
+    public int AdmissionsToday { get; set; }
+    public int AdmissionsThisWeek { get; set; }
+    public int AdmissionsThisMonth { get; set; }
+    public int AdmissionsThisYear { get; set; }
+}
+
+/// <summary>
 /// Holds the summary, five breakdowns of name and count, and the latest admissions. The lists start
 /// empty, never null.
 /// </summary>

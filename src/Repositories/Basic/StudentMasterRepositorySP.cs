@@ -2,7 +2,6 @@ using System.Data;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using LanvoVik.Data;
-using LanvoVik.DTOs.Academic;
 using LanvoVik.DTOs.Assessment;
 using LanvoVik.DTOs.Master;
 

@@ -1,3 +1,4 @@
+using LanvoVik.DTOs.Admin;
 using LanvoVik.DTOs.Master;
 
 namespace LanvoVik.Repositories.Master

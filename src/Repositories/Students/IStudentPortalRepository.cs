@@ -11,7 +11,7 @@ namespace LanvoVik.Repositories.Students
         /// Outer null means no login row; otherwise the hash may be null before provisioning and
         /// the profile may be null.
         /// </summary>
-        Task<(string? PasswordHash, bool IsLocked, StudentPortalProfileDto? Profile)?> GetLoginAsync(
+        Task<(string? PasswordHash, bool MustChangePassword, StudentPortalProfileDto? Profile)?> GetLoginAsync(
             string studentNumber, CancellationToken ct = default);
 
         Task<StudentPortalProfileDto?> GetProfileAsync(string studentNumber, CancellationToken ct = default);

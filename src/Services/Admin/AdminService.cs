@@ -1,6 +1,7 @@
 using LanvoVik.Repositories.Admin;
 using LanvoVik.DTOs.Users;
 using LanvoVik.DTOs.Admin;
+using LanvoVik.DTOs.Common;
 
 namespace LanvoVik.Services.Admin
 {

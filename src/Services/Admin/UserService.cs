@@ -1,4 +1,5 @@
 using LanvoVik.DTOs.Admin;
+using LanvoVik.DTOs.Common;
 using LanvoVik.DTOs.Users;
 using LanvoVik.Repositories.Admin;
 

@@ -226,7 +226,7 @@ namespace LanvoVik.Services.Attendance
         /// Returns the records and all three summary levels from one repository call, so the
         /// summaries describe the same data set as the records.
         /// </summary>
-        public async Task<(List<WeeklyAttendanceReportDTO> Records, List<WeeklyStudentSummaryDTO> StudentSummaries, List<WeeklyDailySummaryDTO> DailySummaries, WeeklyOverallSummaryDTO OverallSummary)>
+        public async Task<(List<WeeklyAttendanceReportDTO> WeeklyPerformance, List<WeeklyStudentSummaryDTO> StudentSummaries, List<WeeklyDailySummaryDTO> DailySummaries, WeeklyOverallSummaryDTO OverallSummary)>
     GetWeeklyAttendanceReportWithSummaryAsync(string academicYear, string term, string className, string stream, DateTime dateInWeek)
         {
             _logger.LogInformation("Getting weekly attendance report with summary for: {AcademicYear}/{Term}/{Class}/{Stream}/Week of {Date}",

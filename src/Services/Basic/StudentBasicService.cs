@@ -285,7 +285,7 @@ namespace LanvoVik.Services.Basic
             });
         }
 
-        public async Task<(int successCount, int failureCount)> AddStudentsToTermAsync(AddStudentsToTermDTO request)
+        public async Task<(int SuccessCount, int FailureCount)> AddStudentsToTermAsync(AddStudentsToTermDTO request)
         {
             var successCount = 0;
             var failureCount = 0;
@@ -378,7 +378,7 @@ namespace LanvoVik.Services.Basic
             return string.IsNullOrWhiteSpace(value) ? null : value.Trim();
         }
 
-        public async Task<(int successCount, int failureCount)> ExcludeStudentFromTermAsync(ExcludeStudentFromTermDTO request)
+        public async Task<(int SuccessCount, int FailureCount)> ExcludeStudentFromTermAsync(ExcludeStudentFromTermDTO request)
         {
             int successCount = 0;
             int failureCount = 0;

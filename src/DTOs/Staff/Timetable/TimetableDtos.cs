@@ -124,3 +124,27 @@ public sealed class TeachingDaySaveDTO
 
     public bool IsTeachingDay { get; set; } = true;
 }
+
+/// <summary>
+/// A term's timetable settings for one school level: which weekdays are taught and the periods of
+/// the day, saved together.
+/// </summary>
+public sealed class TimetableSettingsSaveDTO
+{
+    [Required]
+    [StringLength(20)]
+    public string AcademicYear { get; set; } = string.Empty;
+
+    [Required]
+    [StringLength(30)]
+    public string Term { get; set; } = string.Empty;
+
+    [StringLength(30)]
+    public string? SchoolLevel { get; set; }
+
+    [Required]
+    public List<TeachingDaySaveDTO> TeachingDays { get; set; } = new();
+
+    [Required]
+    public List<TimetablePeriodSaveDTO> Periods { get; set; } = new();
+}
