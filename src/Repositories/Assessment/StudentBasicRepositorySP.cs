@@ -260,7 +260,8 @@ namespace LanvoVik.Repositories.Assessment
                 new SqlParameter("@StudentNumber", termInfo.StudentNumber),
                 new SqlParameter("@PaymentCode", string.IsNullOrWhiteSpace(termInfo.PaymentCode) ? DBNull.Value : termInfo.PaymentCode),
                 new SqlParameter("@Category", string.IsNullOrWhiteSpace(termInfo.Category) ? DBNull.Value : termInfo.Category),
-                new SqlParameter("@Section", string.IsNullOrWhiteSpace(termInfo.Section) ? DBNull.Value : termInfo.Section)
+                new SqlParameter("@Section", string.IsNullOrWhiteSpace(termInfo.Section) ? DBNull.Value : termInfo.Section),
+                new SqlParameter("@Status", string.IsNullOrWhiteSpace(termInfo.Status) ? DBNull.Value : termInfo.Status)
             );
             // True means only that the procedure ran without an exception; it says nothing about
             // how many rows changed.
@@ -278,7 +279,8 @@ namespace LanvoVik.Repositories.Assessment
                 new SqlParameter("@StudentNumber", termInfo.StudentNumber),
                 new SqlParameter("@PaymentCode", string.IsNullOrWhiteSpace(termInfo.PaymentCode) ? DBNull.Value : termInfo.PaymentCode),
                 new SqlParameter("@Category", string.IsNullOrWhiteSpace(termInfo.Category) ? DBNull.Value : termInfo.Category),
-                new SqlParameter("@Section", string.IsNullOrWhiteSpace(termInfo.Section) ? DBNull.Value : termInfo.Section)
+                new SqlParameter("@Section", string.IsNullOrWhiteSpace(termInfo.Section) ? DBNull.Value : termInfo.Section),
+                new SqlParameter("@Status", string.IsNullOrWhiteSpace(termInfo.Status) ? DBNull.Value : termInfo.Status)
             );
             return true;
         }

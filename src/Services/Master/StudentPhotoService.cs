@@ -73,6 +73,11 @@ namespace LanvoVik.Services.Master
                 AddParameter(command, "@PageSize", pageSize);
                 AddParameter(command, "@Search", search ?? (object)DBNull.Value);
                 AddParameter(command, "@Status", status ?? (object)DBNull.Value);
+                AddParameter(command, "@AcademicYear", academicYear);
+                AddParameter(command, "@Term", term);
+                AddParameter(command, "@Class", className);
+                AddParameter(command, "@Stream", stream);
+                AddParameter(command, "@Category", category);
 
                 var students = new List<StudentPhotoGridItemDTO>();
 
@@ -142,7 +147,7 @@ namespace LanvoVik.Services.Master
                 AddParameter(command, "@Category", category);
                 AddParameter(command, "@Search", null);
 
-                var students = new List<StudentPhotoGridItemDTO>();
+                var students = new List<(StudentPhotoGridItemDTO Item, string? AcademicYear, string? Term)>();
 
                 using var reader = await command.ExecuteReaderAsync();
                 while (await reader.ReadAsync())
@@ -172,11 +177,11 @@ namespace LanvoVik.Services.Master
                         PhotoDirectory = ComputePhotoDirectory(studentClass ?? "", studentStream)
                     };
 
-                    students.Add(student);
+                    students.Add((student, studentAcademicYear, studentTerm));
                 }
 
                 var grouped = students
-                    .GroupBy(s => new { AcademicYear = s.DefaultClass, Term = "", Class = s.DefaultClass, Stream = s.DefaultStream, s.Category })
+                    .GroupBy(s => new { s.AcademicYear, s.Term, Class = s.Item.DefaultClass, Stream = s.Item.DefaultStream, s.Item.Category })
                     .Select(g => new StudentPhotoGroupedDTO
                     {
                         AcademicYear = g.Key.AcademicYear ?? "",
@@ -184,7 +189,7 @@ namespace LanvoVik.Services.Master
                         Class = g.Key.Class ?? "",
                         Stream = g.Key.Stream,
                         Category = g.Key.Category,
-                        Students = g.OrderBy(s => s.LastName).ThenBy(s => s.FirstName).ToList()
+                        Students = g.Select(s => s.Item).OrderBy(s => s.LastName).ThenBy(s => s.FirstName).ToList()
                     })
                     .OrderByDescending(g => g.Class)
                     .ThenBy(g => g.Stream)
