@@ -24,7 +24,7 @@ CREATE TABLE dbo.asst_StudentTerm
 (
     StudentTermId INT IDENTITY(1,1) NOT NULL CONSTRAINT PK_asst_StudentTerm PRIMARY KEY,
     StudentNumber NVARCHAR(50) NOT NULL
-        CONSTRAINT FK_asst_StudentTerm_asst_StudentMaster FOREIGN KEY REFERENCES dbo.asst_StudentMaster (StudentNumber) ON DELETE CASCADE,
+        CONSTRAINT FK_asst_StudentTerm_asst_StudentMaster REFERENCES dbo.asst_StudentMaster (StudentNumber) ON DELETE CASCADE,
     AcademicYear NVARCHAR(20) NOT NULL,
     Term NVARCHAR(20) NOT NULL,
     Class NVARCHAR(50) NOT NULL,
