@@ -47,8 +47,8 @@ public class StudentTests(ApiFixture api)
         Post("/api/Basic/exclude-student-from-term",
             new { academicYear = year, term, @class = cls, students = numbers.Select(n => new { studentNumber = n }) });
 
-    private async Task<JsonElement> Roster(string year, string term, string query = "") =>
-        await Data($"/api/Basic/by-year-term-class?academicYear={year}&term={term}{query}");
+    private Task<JsonElement> Roster(string year, string term, string query = "") =>
+        Data($"/api/Basic/by-year-term-class?academicYear={year}&term={term}{query}");
 
     private static List<string> Numbers(JsonElement students) =>
         students.EnumerateArray().Select(s => s.GetProperty("studentNumber").GetString()!).ToList();
@@ -300,8 +300,9 @@ public class StudentTests(ApiFixture api)
 
         var after = Text(await api.GetJson<JsonElement>("/api/Master/next-number"), "data");
         Assert.NotEqual(next, after);
-        var created = await Post("/api/Master/create", new { firstName = "Yul", lastName = "Nexttaken" });
+        var created = await Post("/api/Master/create", new { firstName = "Yul", lastName = "Nexttaken", entryDate = new DateTime(2024, 1, 15) });
         Assert.Equal(after, Text(created.GetProperty("data"), "studentNumber"));
+        Assert.Equal(new DateTime(2024, 1, 15), created.GetProperty("data").GetProperty("entryDate").GetDateTime());
     }
 
     [Fact]
@@ -322,7 +323,7 @@ public class StudentTests(ApiFixture api)
         Assert.Equal("BKA", Text(Find(all, "BK-02"), "defaultClass"));
         Assert.Equal("BKB", Text(Find(all, "BK-03"), "defaultClass"));
 
-        var failed = await Post("/api/Master/bulk-insert", new[] { Student("BK-05", "Gil", "Countimport"), Student("BK-06", null!, "Countimport") },
+        var failed = await Post("/api/Master/bulk-upsert", new[] { Student("BK-05", "Gil", "Countimport"), Student(null, null!, "Countimport") },
             HttpStatusCode.InternalServerError);
         Assert.False(failed.GetProperty("success").GetBoolean());
         Assert.DoesNotContain("BK-05", Numbers(await api.GetJson<JsonElement>("/api/Master/fast?search=Countimport")));

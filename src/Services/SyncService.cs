@@ -379,7 +379,7 @@ namespace LanvoVik.Services
             if (data == null) return op.EntityId;
 
             var attendanceId = data.TryGetValue("attendanceId", out var id) 
-                ? Convert.ToInt32(id) : 0;
+                ? Convert.ToInt32(id.ToString()) : 0;
 
             switch (op.OperationType)
             {

@@ -86,14 +86,9 @@ public sealed class StandInServer : IDisposable
         if (_ownsEngine) (_engine as IDisposable)?.Dispose();
     }
 
-    /// <summary>The engine is the public IEngine class of this assembly with a (string dataFolder) constructor.</summary>
     private static IEngine CreateEngine(string dataFolder)
     {
-        var type = typeof(IEngine).Assembly.GetTypes().FirstOrDefault(t =>
-                t is { IsClass: true, IsAbstract: false, IsPublic: true } && typeof(IEngine).IsAssignableFrom(t)
-                && t.GetConstructor([typeof(string)]) != null)
-            ?? throw new InvalidOperationException("No public IEngine class with a (string dataFolder) constructor");
         Directory.CreateDirectory(dataFolder);
-        return (IEngine)Activator.CreateInstance(type, dataFolder)!;
+        return new SqlEngine(dataFolder);
     }
 }

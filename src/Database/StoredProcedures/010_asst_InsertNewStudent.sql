@@ -16,19 +16,9 @@ AS
 BEGIN
     SET NOCOUNT ON;
 
-    DECLARE @StudentNumber NVARCHAR(50);
-    EXEC dbo.asst_GenerateStudentNumber @StudentNumber = @StudentNumber OUTPUT;
-
-    INSERT INTO dbo.asst_StudentMaster
-        (StudentNumber, FirstName, LastName, OtherName, Gender, DefaultClass, DefaultStream,
-         DefaultSection, DefaultHouse, Category, LIN, PaymentCode, Status, EntryDate, ModifiedDate)
-    VALUES
-        (@StudentNumber, @FirstName, @LastName, @OtherName, @Gender, @DefaultClass, @DefaultStream,
-         @DefaultSection, @DefaultHouse, @Category, @LIN, @PaymentCode, N'Active',
-         ISNULL(@EntryDate, GETDATE()), GETDATE());
-
-    SELECT StudentId, StudentNumber, FirstName, LastName, OtherName, Gender, DefaultClass,
-           DefaultStream, DefaultSection, DefaultHouse, EntryDate, LIN, PaymentCode, Status, Category
-    FROM dbo.asst_StudentMaster
-    WHERE StudentId = SCOPE_IDENTITY();
+    EXEC dbo.asst_UpsertStudentMaster
+        @StudentNumber = NULL, @FirstName = @FirstName, @LastName = @LastName, @OtherName = @OtherName,
+        @Gender = @Gender, @DefaultClass = @DefaultClass, @DefaultStream = @DefaultStream,
+        @DefaultSection = @DefaultSection, @DefaultHouse = @DefaultHouse, @LIN = @LIN,
+        @PaymentCode = @PaymentCode, @Category = @Category, @Status = N'Active', @EntryDate = @EntryDate;
 END

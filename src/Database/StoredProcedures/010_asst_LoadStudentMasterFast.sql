@@ -1,7 +1,8 @@
 -- Keyset paging over the student master: the rows after @LastStudentId (all rows when NULL), at
 -- most @PageSize, in StudentId order. @Status filters on the student's status. The photo grid also
 -- sends @AcademicYear/@Term (students with a term row there) and @Class/@Stream/@Category (the
--- student's defaults); the other callers leave them out.
+-- student's defaults); the other callers leave them out. No table links parents to students yet, so
+-- ParentCount, PrimaryParentName and ParentsJson come back as 0, NULL and NULL.
 CREATE OR ALTER PROCEDURE dbo.asst_LoadStudentMasterFast
     @LastStudentId INT,
     @PageSize INT,

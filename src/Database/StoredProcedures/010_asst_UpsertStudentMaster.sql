@@ -1,5 +1,6 @@
 -- Saves one student and returns the saved row. A NULL @StudentNumber creates a student with a
--- generated number; an existing number is updated (names are kept when sent as NULL).
+-- generated number; an existing number is updated (names are kept when sent as NULL). @EntryDate
+-- (only asst_InsertNewStudent sends it) is the admission date of a new student, now when NULL.
 CREATE OR ALTER PROCEDURE dbo.asst_UpsertStudentMaster
     @StudentNumber NVARCHAR(50),
     @FirstName NVARCHAR(100),
@@ -13,7 +14,8 @@ CREATE OR ALTER PROCEDURE dbo.asst_UpsertStudentMaster
     @LIN NVARCHAR(50),
     @PaymentCode NVARCHAR(50),
     @Category NVARCHAR(50),
-    @Status NVARCHAR(20)
+    @Status NVARCHAR(20),
+    @EntryDate DATETIME2 = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -45,7 +47,7 @@ BEGIN
         VALUES
             (@StudentNumber, @FirstName, @LastName, @OtherName, @Gender, @DefaultClass, @DefaultStream,
              @DefaultSection, @DefaultHouse, @LIN, @PaymentCode, @Category, ISNULL(@Status, N'Active'),
-             GETDATE(), GETDATE());
+             ISNULL(@EntryDate, GETDATE()), GETDATE());
 
     SELECT StudentId, StudentNumber, FirstName, LastName, OtherName, Gender, DefaultClass,
            DefaultStream, DefaultSection, DefaultHouse, EntryDate, Category, LIN, PaymentCode, Status

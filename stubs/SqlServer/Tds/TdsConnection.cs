@@ -179,21 +179,20 @@ internal sealed class TdsConnection(TcpClient client, IEngine engine, ushort spi
         log?.Invoke("batch: " + sql);
         var items = session.ExecuteBatch(sql);
         ReportEnvironment(session, w, rollback: HasError(items) || sql.Contains("ROLLBACK", StringComparison.OrdinalIgnoreCase));
+        // Every reply ends with a final DONE: a batch of DDL only yields no items at all, and an
+        // empty reply leaves the client waiting for the rest of it.
         bool error = false, afterRows = false;
-        int lastDone = -1;
-        for (int i = 0; i < items.Count; i++) if (items[i] is StatementDone) lastDone = i;
-        bool trailingDone = lastDone != items.Count - 1;
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i] is StatementDone done)
             {
-                ushort more = i == lastDone && !trailingDone ? Tokens.DoneFinal : Tokens.DoneMore;
-                WriteDone(w, Tokens.Done, done, more, error, afterRows);
+                WriteDone(w, Tokens.Done, done, i == items.Count - 1 ? Tokens.DoneFinal : Tokens.DoneMore, error, afterRows);
                 error = afterRows = false;
             }
             else WriteItem(w, items[i], ref error, ref afterRows, null, null);
         }
-        if (trailingDone) Tokens.DoneToken(w, Tokens.Done, error ? Tokens.DoneError : Tokens.DoneFinal, 0, 0);
+        if (items.Count == 0 || items[^1] is not StatementDone)
+            Tokens.DoneToken(w, Tokens.Done, error ? Tokens.DoneError : Tokens.DoneFinal, 0, 0);
     }
 
     private void Rpc(IEngineSession session, byte[] data, TdsWriter w)
