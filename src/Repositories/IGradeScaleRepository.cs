@@ -10,7 +10,7 @@ namespace LanvoVik.Repositories
         /// <summary>
         /// A null filter is allowed and is the default.
         /// </summary>
-        Task<List<GradeDescriptorDTO>> GetDescriptorsAsync(GradeScaleFilterDTO? filter = null);
+        Task<List<GradeDescriptorDTO>> GetDescriptorsAsync(GradeScaleFilterDTO filter = null);
 
         Task<GradeDescriptorDTO> GetDescriptorByIdAsync(int descriptorId);
 

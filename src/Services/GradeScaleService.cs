@@ -18,7 +18,7 @@ namespace LanvoVik.Services
         /// A null filter is passed straight to the repository; how it is treated there decides
         /// whether all descriptors come back.
         /// </summary>
-        public async System.Threading.Tasks.Task<LanvoVik.DTOs.Common.ApiResponseDTO<System.Collections.Generic.List<LanvoVik.DTOs.Admin.GradeDescriptorDTO>>> GetDescriptorsAsync(LanvoVik.DTOs.Admin.GradeScaleFilterDTO? filter = null)
+        public async System.Threading.Tasks.Task<LanvoVik.DTOs.Common.ApiResponseDTO<System.Collections.Generic.List<LanvoVik.DTOs.Admin.GradeDescriptorDTO>>> GetDescriptorsAsync(LanvoVik.DTOs.Admin.GradeScaleFilterDTO filter = null)
         {
             try
             {

@@ -10,7 +10,7 @@ namespace LanvoVik.Repositories.Assessment
     {
         Task<List<ClassSubjectDTO>> GetClassSubjectsAsync(string academicYear, string term, string @class);
         Task<bool> ConfigureClassSubjectsAsync(ClassSubjectConfigDTO config);
-        Task<List<StudentEnrollmentDTO>> LoadOptionalSubjectsEntryAsync(string academicYear, string term, string @class, string? stream, string? category);
+        Task<List<StudentEnrollmentDTO>> LoadOptionalSubjectsEntryAsync(string academicYear, string term, string @class, string stream, string category);
         Task<bool> ManageStudentEnrollmentAsync(EnrollmentRequestDTO request);
         /// <summary>
         /// Passes the full list of chosen codes for one student-term in a single call.
@@ -21,6 +21,6 @@ namespace LanvoVik.Repositories.Assessment
         /// Compares a source term with a target term in the same academic year and lists optional
         /// subjects present in one but not the other.
         /// </summary>
-        Task<List<MissingOptionalSubjectDto>> GetMissingOptionalSubjectsAsync(string academicYear, string sourceTerm, string targetTerm, string className, string? stream, string? category);
+        Task<List<MissingOptionalSubjectDto>> GetMissingOptionalSubjectsAsync(string academicYear, string sourceTerm, string targetTerm, string className, string stream, string category);
     }
 }

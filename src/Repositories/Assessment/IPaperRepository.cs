@@ -18,15 +18,15 @@ namespace LanvoVik.Repositories.Assessment
         /// supplied value narrows the set.
         /// </summary>
         Task<IEnumerable<AsstSubjectPaper>> GetSubjectPapersAsync(
-            string? academicYear = null,
-            string? term = null,
-            string? className = null,
-            string? stream = null,
-            string? subjectCode = null,
+            string academicYear = null,
+            string term = null,
+            string className = null,
+            string stream = null,
+            string subjectCode = null,
             CancellationToken cancellationToken = default);
-        Task<AsstSubjectPaper?> GetSubjectPaperByIdAsync(int paperId, CancellationToken cancellationToken = default);
+        Task<AsstSubjectPaper> GetSubjectPaperByIdAsync(int paperId, CancellationToken cancellationToken = default);
         Task<AsstSubjectPaper> CreateSubjectPaperAsync(AsstSubjectPaper subjectPaper, CancellationToken cancellationToken = default);
-        Task<AsstSubjectPaper?> UpdateSubjectPaperAsync(int paperId, AsstSubjectPaper subjectPaper, CancellationToken cancellationToken = default);
+        Task<AsstSubjectPaper> UpdateSubjectPaperAsync(int paperId, AsstSubjectPaper subjectPaper, CancellationToken cancellationToken = default);
         Task<bool> DeleteSubjectPaperAsync(int paperId, CancellationToken cancellationToken = default);
 
         // Paper Component methods
@@ -37,11 +37,11 @@ namespace LanvoVik.Repositories.Assessment
         /// </summary>
         Task<IEnumerable<AsstPaperComponent>> GetPaperComponentsAsync(
             int? paperId = null,
-            string? subjectCode = null,
+            string subjectCode = null,
             CancellationToken cancellationToken = default);
-        Task<AsstPaperComponent?> GetPaperComponentByIdAsync(int componentId, CancellationToken cancellationToken = default);
+        Task<AsstPaperComponent> GetPaperComponentByIdAsync(int componentId, CancellationToken cancellationToken = default);
         Task<AsstPaperComponent> CreatePaperComponentAsync(AsstPaperComponent paperComponent, CancellationToken cancellationToken = default);
-        Task<AsstPaperComponent?> UpdatePaperComponentAsync(int componentId, AsstPaperComponent paperComponent, CancellationToken cancellationToken = default);
+        Task<AsstPaperComponent> UpdatePaperComponentAsync(int componentId, AsstPaperComponent paperComponent, CancellationToken cancellationToken = default);
         Task<bool> DeletePaperComponentAsync(int componentId, CancellationToken cancellationToken = default);
     }
 }

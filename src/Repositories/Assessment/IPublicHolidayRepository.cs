@@ -11,7 +11,7 @@ namespace LanvoVik.Repositories.Assessment
         Task<int> CreatePublicHolidayAsync(PublicHolidayDto holiday);
         Task UpdatePublicHolidayAsync(int holidayId, PublicHolidayDto holiday);
         Task DeletePublicHolidayAsync(int holidayId);
-        Task<PublicHolidayDto?> GetPublicHolidayByIdAsync(int holidayId);
+        Task<PublicHolidayDto> GetPublicHolidayByIdAsync(int holidayId);
 
         // Query Operations
         Task<IEnumerable<PublicHolidayDto>> GetPublicHolidaysByAcademicYearAsync(string academicYear);

@@ -8,10 +8,10 @@ namespace LanvoVik.Repositories.Assessment
     public interface ISubjectRepository
     {
         Task<IEnumerable<AsstSubject>> GetAllSubjectsAsync();
-        Task<AsstSubject?> GetSubjectByIdAsync(int subjectId);
-        Task<AsstSubject?> GetSubjectByCodeAsync(string subjectCode);
+        Task<AsstSubject> GetSubjectByIdAsync(int subjectId);
+        Task<AsstSubject> GetSubjectByCodeAsync(string subjectCode);
         Task<AsstSubject> CreateSubjectAsync(AsstSubject subject);
-        Task<AsstSubject?> UpdateSubjectAsync(int subjectId, AsstSubject subject);
+        Task<AsstSubject> UpdateSubjectAsync(int subjectId, AsstSubject subject);
         Task<bool> DeleteSubjectAsync(int subjectId);
         Task<IEnumerable<AsstSubject>> GetCompulsorySubjectsAsync();
         Task<IEnumerable<AsstSubject>> GetOptionalSubjectsAsync();

@@ -31,6 +31,6 @@ public interface IOptionalSubjectsService
         string sourceTerm,
         string targetTerm,
         string className,
-        string? stream,
-        string? category);
+        string stream,
+        string category);
 }

@@ -20,7 +20,7 @@ public interface IPaperService
     /// <summary>
     /// Get subject paper by ID
     /// </summary>
-    Task<SubjectPaperDTO?> GetSubjectPaperByIdAsync(int paperId);
+    Task<SubjectPaperDTO> GetSubjectPaperByIdAsync(int paperId);
     
     /// <summary>
     /// Create new subject paper
@@ -30,7 +30,7 @@ public interface IPaperService
     /// <summary>
     /// Update existing subject paper
     /// </summary>
-    Task<SubjectPaperDTO?> UpdateSubjectPaperAsync(int paperId, SubjectPaperCreateDTO dto, string? username = null);
+    Task<SubjectPaperDTO> UpdateSubjectPaperAsync(int paperId, SubjectPaperCreateDTO dto, string? username = null);
     
     /// <summary>
     /// Delete subject paper
@@ -50,7 +50,7 @@ public interface IPaperService
     /// <summary>
     /// Get paper component by ID
     /// </summary>
-    Task<PaperComponentDTO?> GetPaperComponentByIdAsync(int componentId);
+    Task<PaperComponentDTO> GetPaperComponentByIdAsync(int componentId);
 
     /// <summary>
     /// Create new paper component
@@ -60,7 +60,7 @@ public interface IPaperService
     /// <summary>
     /// Update existing paper component
     /// </summary>
-    Task<PaperComponentDTO?> UpdatePaperComponentAsync(int componentId, PaperComponentCreateDTO dto, string? username = null);
+    Task<PaperComponentDTO> UpdatePaperComponentAsync(int componentId, PaperComponentCreateDTO dto, string? username = null);
 
     /// <summary>
     /// Delete paper component

@@ -8,10 +8,10 @@ namespace LanvoVik.Services.Assessment;
 public interface ISubjectService
 {
     Task<IEnumerable<SubjectDTO>> GetAllSubjectsAsync();
-    Task<SubjectDTO?> GetSubjectByIdAsync(int subjectId);
-    Task<SubjectDTO?> GetSubjectByCodeAsync(string subjectCode);
+    Task<SubjectDTO> GetSubjectByIdAsync(int subjectId);
+    Task<SubjectDTO> GetSubjectByCodeAsync(string subjectCode);
     Task<SubjectDTO> CreateSubjectAsync(SubjectCreateDTO dto);
-    Task<SubjectDTO?> UpdateSubjectAsync(int subjectId, SubjectCreateDTO dto);
+    Task<SubjectDTO> UpdateSubjectAsync(int subjectId, SubjectCreateDTO dto);
     /// <summary>
     /// Deletes by id and reports the outcome as a flag.
     /// </summary>

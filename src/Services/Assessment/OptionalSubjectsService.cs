@@ -79,8 +79,8 @@ namespace LanvoVik.Services.Assessment
             string sourceTerm,
             string targetTerm,
             string className,
-            string? stream,
-            string? category)
+            string stream,
+            string category)
             => _repo.GetMissingOptionalSubjectsAsync(
                 academicYear,
                 sourceTerm,
