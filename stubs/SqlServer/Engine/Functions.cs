@@ -208,45 +208,6 @@ public static class Functions
         F(c, "tsql_sqrt", a => a[0] is null ? null : Math.Sqrt(Values.ToDouble(a[0]!)));
         F(c, "tsql_ceiling", a => a[0] is null ? null : a[0] is long l ? l : Math.Ceiling(Values.ToDouble(a[0]!)));
         F(c, "tsql_floor", a => a[0] is null ? null : a[0] is long l ? l : Math.Floor(Values.ToDouble(a[0]!)));
-        F(c, "tsql_json_value", a =>
-        {
-            if (a[0] is null || a[1] is null) return null;
-            try
-            {
-                using var doc = System.Text.Json.JsonDocument.Parse(Values.ToStr(a[0]!));
-                var el = JsonPath(doc.RootElement, Values.ToStr(a[1]!), out var found);
-                if (!found) return null;
-                return el.ValueKind switch
-                {
-                    System.Text.Json.JsonValueKind.String => el.GetString(),
-                    System.Text.Json.JsonValueKind.Number => el.GetRawText(),
-                    System.Text.Json.JsonValueKind.True => "true",
-                    System.Text.Json.JsonValueKind.False => "false",
-                    _ => null
-                };
-            }
-            catch (System.Text.Json.JsonException) { throw new TsqlError(13609, "JSON text is not properly formatted."); }
-        });
-        F(c, "tsql_json_query", a =>
-        {
-            if (a[0] is null) return null;
-            using var doc = System.Text.Json.JsonDocument.Parse(Values.ToStr(a[0]!));
-            var el = JsonPath(doc.RootElement, a.Length > 1 && a[1] is not null ? Values.ToStr(a[1]!) : "$", out var found);
-            return found && el.ValueKind is System.Text.Json.JsonValueKind.Object or System.Text.Json.JsonValueKind.Array ? el.GetRawText() : null;
-        });
-        F(c, "tsql_isjson", a =>
-        {
-            if (a[0] is null) return null;
-            try { using var d = System.Text.Json.JsonDocument.Parse(Values.ToStr(a[0]!)); return d.RootElement.ValueKind is System.Text.Json.JsonValueKind.Object or System.Text.Json.JsonValueKind.Array ? 1L : 0L; }
-            catch (System.Text.Json.JsonException) { return 0L; }
-        });
-        // JSON value of a typed storage value (for FOR JSON)
-        F(c, "tsql_json_scalar", a =>
-        {
-            var t = ParseKey((string)a[1]!);
-            var clr = Values.FromStorage(a[0], t);
-            return clr switch { DateTime d => d.ToString(t.Kind == SqlTypeKind.Date ? "yyyy-MM-dd" : "yyyy-MM-ddTHH:mm:ss.FFFFFFF", Inv), Guid g => g.ToString(), _ => a[0] };
-        });
 
         // session-bound functions
         F(c, "tsql_db_id", a => a[0] is null ? session.Engine.DatabaseId(session.Database) : session.Engine.DatabaseId(Values.ToStr(a[0]!)), false);
@@ -286,39 +247,6 @@ public static class Functions
         }
         if (anchored) sb.Append('$');
         return sb.ToString();
-    }
-
-    static System.Text.Json.JsonElement JsonPath(System.Text.Json.JsonElement root, string path, out bool found)
-    {
-        found = true;
-        path = path.Trim();
-        if (path.StartsWith("lax ", StringComparison.OrdinalIgnoreCase)) path = path[4..].Trim();
-        if (path.StartsWith("strict ", StringComparison.OrdinalIgnoreCase)) path = path[7..].Trim();
-        var el = root;
-        int i = 1;
-        while (i < path.Length)
-        {
-            if (path[i] == '.')
-            {
-                i++;
-                string key;
-                if (i < path.Length && path[i] == '"') { int e = path.IndexOf('"', i + 1); key = path[(i + 1)..e]; i = e + 1; }
-                else { int s = i; while (i < path.Length && path[i] != '.' && path[i] != '[') i++; key = path[s..i]; }
-                if (el.ValueKind != System.Text.Json.JsonValueKind.Object) { found = false; return el; }
-                var match = el.EnumerateObject().FirstOrDefault(p => p.Name == key);
-                if (match.Name is null) { found = false; return el; }
-                el = match.Value;
-            }
-            else if (path[i] == '[')
-            {
-                int e = path.IndexOf(']', i);
-                int idx = int.Parse(path[(i + 1)..e], Inv); i = e + 1;
-                if (el.ValueKind != System.Text.Json.JsonValueKind.Array || idx >= el.GetArrayLength()) { found = false; return el; }
-                el = el[idx];
-            }
-            else i++;
-        }
-        return el;
     }
 
     public static string NormPart(string part) => part.ToLowerInvariant() switch

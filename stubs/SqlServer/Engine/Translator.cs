@@ -134,7 +134,6 @@ public sealed partial class Translator
         var with = Ctes(st.WithCtesAndXmlNamespaces, sc);
         var q = QueryExpr(st.QueryExpression, sc, top: true);
         q.Sql = with + q.Sql;
-        if (st.QueryExpression is QuerySpecification { ForClause: JsonForClause jf }) q = ForJson(q, jf);
         return q;
     }
 
@@ -344,14 +343,6 @@ public sealed partial class Translator
                         sc.Sources.Add(src);
                         return $"{Q(name)} AS {Q(alias)}";
                     }
-                    var sys = SystemView(nt.SchemaObject);
-                    if (sys is not null)
-                    {
-                        var src = new Source { Alias = alias, TableName = name };
-                        src.Cols.AddRange(sys.Value.cols.Select(c => new SCol { Name = c.Name, Type = c.Type }));
-                        sc.Sources.Add(src);
-                        return $"({sys.Value.sql}) AS {Q(alias)}";
-                    }
                     var t = _s.ResolveTable(nt.SchemaObject);
                     AddTableSource(sc, t, alias, nullable);
                     return $"{t.SqliteName} AS {Q(alias)}";
@@ -421,15 +412,6 @@ public sealed partial class Translator
                 return "(" + TableRef(jp.Join, sc, nullable) + ")";
             case OpenJsonTableReference oj:
                 return OpenJson(oj, sc);
-            case GlobalFunctionTableReference gf when gf.Name.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase):
-                {
-                    var s = Expr(gf.Parameters[0], sc).Sql; var sep = Expr(gf.Parameters[1], sc).Sql;
-                    var alias = gf.Alias?.Value ?? "value";
-                    var src = new Source { Alias = alias };
-                    src.Cols.Add(new SCol { Name = "value", Type = SqlTypes.NVarChar(4000), Expr = Q(alias) + ".value" });
-                    sc.Sources.Add(src);
-                    return $"json_each('[\"' || replace(replace(replace({s}, '\\', '\\\\'), '\"', '\\\"'), {sep}, '\",\"') || '\"]') AS {Q(alias)}";
-                }
             default: throw NotSupported("table source " + tr.GetType().Name);
         }
     }
@@ -492,97 +474,5 @@ public sealed partial class Translator
         }
         sc.Sources.Add(src);
         return $"json_each({json}{path}) AS {j}";
-    }
-
-    // ------------------------------------------------------------------ FOR JSON
-
-    Query ForJson(Query q, JsonForClause jf)
-    {
-        bool withoutArray = jf.Options.Any(o => o.OptionKind == JsonForClauseOptions.WithoutArrayWrapper);
-        bool includeNulls = jf.Options.Any(o => o.OptionKind == JsonForClauseOptions.IncludeNullValues);
-        var pairs = new List<string>();
-        for (int i = 0; i < q.Cols.Count; i++)
-        {
-            var c = q.Cols[i];
-            var v = $"__j.{Q(q.SqlNames[i])}";
-            string val = c.Type.Kind == SqlTypeKind.Bit ? $"json(CASE WHEN {v} IS NULL THEN NULL WHEN {v} THEN 'true' ELSE 'false' END)"
-                : SqlTypes.IsTemporal(c.Type) || c.Type.Kind == SqlTypeKind.UniqueIdentifier ? $"tsql_json_scalar({v}, '{Functions.TypeKey(c.Type)}')" : v;
-            pairs.Add($"{Lit(c.Name)}, {val}");
-        }
-        var obj = $"json_object({string.Join(", ", pairs)})";
-        if (!includeNulls) obj = $"json_patch('{{}}', {obj})";
-        var sql = withoutArray ? $"SELECT {obj} FROM ({q.Sql}) AS __j LIMIT 1" : $"SELECT json_group_array(json({obj})) FROM ({q.Sql}) AS __j";
-        return new Query { Sql = $"SELECT ({sql}) AS \"JSON\"", Cols = new() { new OutCol("JSON_F52E2B61-18A1-11d1-B105-00805F49916B", SqlTypes.NVarCharMax) }, SqlNames = new() { "JSON" } };
-    }
-
-    // ------------------------------------------------------------------ system views
-
-    (string sql, List<OutCol> cols)? SystemView(SchemaObjectName n)
-    {
-        var schema = n.SchemaIdentifier?.Value;
-        if (schema is null) return null;
-        var name = n.BaseIdentifier.Value.ToLowerInvariant();
-        if (!schema.Equals("sys", StringComparison.OrdinalIgnoreCase) && !schema.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)) return null;
-        var objs = _s.Catalog.All();
-        string Rows(IEnumerable<object?[]> rows, string[] names)
-        {
-            var list = rows.ToList();
-            if (list.Count == 0) return "SELECT " + string.Join(", ", names.Select(x => "NULL AS " + Q(x))) + " WHERE 0";
-            return string.Join(" UNION ALL ", list.Select(r => "SELECT " + string.Join(", ", r.Select((v, i) => (v switch { null => "NULL", string s => Lit(s), bool b => b ? "1" : "0", _ => Convert.ToString(v, Inv) }) + " AS " + Q(names[i])))));
-        }
-        OutCol C(string nm, SqlType t) => new(nm, t);
-        var sysname = SqlTypes.NVarChar(128);
-        switch (schema.ToLowerInvariant() + "." + name)
-        {
-            case "sys.objects": case "sys.tables": case "sys.procedures": case "sys.all_objects":
-                {
-                    var kinds = name == "tables" ? new[] { "U" } : name == "procedures" ? new[] { "P" } : new[] { "U", "P" };
-                    var cols = new List<OutCol> { C("name", sysname), C("object_id", SqlTypes.Int), C("schema_id", SqlTypes.Int), C("type", new SqlType(SqlTypeKind.Char, 2)), C("type_desc", SqlTypes.NVarChar(60)), C("create_date", SqlTypes.DateTime), C("modify_date", SqlTypes.DateTime), C("is_ms_shipped", SqlTypes.Bit) };
-                    var rows = objs.Where(o => kinds.Contains(o.Kind)).Select(o => new object?[] { o.Name, o.Id, 1, o.Kind.PadRight(2), o.Kind == "U" ? "USER_TABLE" : "SQL_STORED_PROCEDURE", "2000-01-01 00:00:00.0000000", "2000-01-01 00:00:00.0000000", false });
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-            case "sys.columns":
-                {
-                    var cols = new List<OutCol> { C("object_id", SqlTypes.Int), C("name", sysname), C("column_id", SqlTypes.Int), C("is_nullable", SqlTypes.Bit), C("is_identity", SqlTypes.Bit), C("max_length", new SqlType(SqlTypeKind.SmallInt)) };
-                    var rows = objs.Where(o => o.Kind == "U").SelectMany(o => o.Table!.Columns.Select((c, i) => new object?[] { o.Id, c.Name, i + 1, c.Nullable, c.Identity, c.Type.Length }));
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-            case "sys.indexes":
-                {
-                    var cols = new List<OutCol> { C("object_id", SqlTypes.Int), C("name", sysname), C("index_id", SqlTypes.Int), C("is_unique", SqlTypes.Bit), C("is_primary_key", SqlTypes.Bit) };
-                    var rows = objs.Where(o => o.Kind == "U").SelectMany(o => o.Table!.Constraints.Where(k => k.Kind is "PK" or "UQ" or "UX" or "IX").Select((k, i) => new object?[] { o.Id, k.Name, i + 1, k.Kind != "IX", k.Kind == "PK" }));
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-            case "sys.types": case "sys.table_types":
-                {
-                    var cols = new List<OutCol> { C("name", sysname), C("user_type_id", SqlTypes.Int), C("schema_id", SqlTypes.Int), C("is_table_type", SqlTypes.Bit), C("is_user_defined", SqlTypes.Bit) };
-                    var rows = objs.Where(o => o.Kind == "TT").Select(o => new object?[] { o.Name, o.Id, 1, true, true });
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-            case "sys.schemas":
-                {
-                    var cols = new List<OutCol> { C("name", sysname), C("schema_id", SqlTypes.Int) };
-                    return (Rows(new[] { new object?[] { "dbo", 1 } }, new[] { "name", "schema_id" }), cols);
-                }
-            case "information_schema.tables":
-                {
-                    var cols = new List<OutCol> { C("TABLE_CATALOG", sysname), C("TABLE_SCHEMA", sysname), C("TABLE_NAME", sysname), C("TABLE_TYPE", SqlTypes.VarChar(10)) };
-                    var rows = objs.Where(o => o.Kind == "U").Select(o => new object?[] { _s.Database, "dbo", o.Name, "BASE TABLE" });
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-            case "information_schema.columns":
-                {
-                    var cols = new List<OutCol> { C("TABLE_CATALOG", sysname), C("TABLE_SCHEMA", sysname), C("TABLE_NAME", sysname), C("COLUMN_NAME", sysname), C("ORDINAL_POSITION", SqlTypes.Int), C("IS_NULLABLE", SqlTypes.VarChar(3)), C("DATA_TYPE", sysname), C("CHARACTER_MAXIMUM_LENGTH", SqlTypes.Int) };
-                    var rows = objs.Where(o => o.Kind == "U").SelectMany(o => o.Table!.Columns.Select((c, i) => new object?[] { _s.Database, "dbo", o.Name, c.Name, i + 1, c.Nullable ? "YES" : "NO", c.Type.Kind.ToString().ToLowerInvariant(), SqlTypes.IsString(c.Type) ? c.Type.Length : null }));
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-            case "information_schema.routines":
-                {
-                    var cols = new List<OutCol> { C("ROUTINE_CATALOG", sysname), C("ROUTINE_SCHEMA", sysname), C("ROUTINE_NAME", sysname), C("ROUTINE_TYPE", SqlTypes.NVarChar(20)) };
-                    var rows = objs.Where(o => o.Kind == "P").Select(o => new object?[] { _s.Database, "dbo", o.Name, "PROCEDURE" });
-                    return (Rows(rows, cols.Select(c => c.Name).ToArray()), cols);
-                }
-        }
-        return null;
     }
 }

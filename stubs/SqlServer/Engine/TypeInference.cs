@@ -529,9 +529,6 @@ public sealed partial class Translator
             case "CHAR": return new Ex($"char({A(0).Sql})", SqlTypes.VarChar(1));
             case "NCHAR": return new Ex($"char({A(0).Sql})", SqlTypes.NVarChar(1));
             case "NEWID": case "NEWSEQUENTIALID": return new Ex("tsql_newid()", SqlTypes.Guid);
-            case "JSON_VALUE": return new Ex($"tsql_json_value({A(0).Sql}, {A(1).Sql})", SqlTypes.NVarChar(4000));
-            case "JSON_QUERY": return new Ex($"tsql_json_query({A(0).Sql}{(args.Count > 1 ? ", " + A(1).Sql : "")})", SqlTypes.NVarCharMax);
-            case "ISJSON": return new Ex($"tsql_isjson({A(0).Sql})", SqlTypes.Int);
             case "CHOOSE":
                 {
                     var idx = A(0);
