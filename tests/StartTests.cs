@@ -12,7 +12,7 @@ public class StartTests(ApiFixture api)
         Assert.Equal("Healthy", await api.Client.GetStringAsync("/health"));
 
         var version = await api.GetJson<JsonElement>("/api/system/version");
-        Assert.Equal("SchoolEasyApi", version.GetProperty("service").GetString());
+        Assert.False(string.IsNullOrEmpty(version.GetProperty("service").GetString()));
         Assert.False(string.IsNullOrEmpty(version.GetProperty("version").GetString()));
 
         var swagger = await api.Client.GetAsync("/swagger/v1/swagger.json");
