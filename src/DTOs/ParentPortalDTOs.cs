@@ -173,29 +173,10 @@ namespace LanvoVik.DTOs
         public List<ParentPortalPaymentDTO> Payments { get; set; } = new();
     }
 
-    public class ParentPortalFeeChargeDTO
-    {
-        public int FeeStructureId { get; set; }
-        public string FeeName { get; set; } = string.Empty;
-        public string? Description { get; set; }
-        public string? Section { get; set; }
-        public decimal Amount { get; set; }
-        public DateTime? DueDate { get; set; }
-        public bool IsOptional { get; set; }
-        public string? ChargeSource { get; set; }
-    }
+    /// <summary>Same columns as the finance charge and payment rows.</summary>
+    public class ParentPortalFeeChargeDTO : LanvoVik.DTOs.Finance.StudentFeeChargeDTO { }
 
-    public class ParentPortalPaymentDTO
-    {
-        public int PaymentId { get; set; }
-        public string ReceiptNumber { get; set; } = string.Empty;
-        public DateTime PaymentDate { get; set; }
-        public string PaymentMethod { get; set; } = string.Empty;
-        public string? ReferenceNumber { get; set; }
-        public decimal Amount { get; set; }
-        public string PaymentType { get; set; } = string.Empty;
-        public string? Remarks { get; set; }
-    }
+    public class ParentPortalPaymentDTO : LanvoVik.DTOs.Finance.StudentPaymentLineDTO { }
 
     public class ParentPortalTimetableDTO
     {
