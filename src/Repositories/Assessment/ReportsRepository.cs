@@ -92,7 +92,7 @@ namespace LanvoVik.Repositories.Assessment
                     AcademicYear = reader.GetString(reader.GetOrdinal("AcademicYear")),
                     Term = reader.GetString(reader.GetOrdinal("Term")),
                     Class = reader.GetString(reader.GetOrdinal("Class")),
-                    Stream = reader.GetString(reader.GetOrdinal("Stream")),
+                    Stream = reader.IsDBNull(reader.GetOrdinal("Stream")) ? null : reader.GetString(reader.GetOrdinal("Stream")),
                     CommentType = reader.GetString(reader.GetOrdinal("CommentType")),
                     MinMark = !reader.IsDBNull(reader.GetOrdinal("MinMark"))
                         ? reader.GetDecimal(reader.GetOrdinal("MinMark")) : null,
@@ -154,7 +154,7 @@ namespace LanvoVik.Repositories.Assessment
                     AcademicYear = reader.GetString(reader.GetOrdinal("AcademicYear")),
                     Term = reader.GetString(reader.GetOrdinal("Term")),
                     Class = reader.GetString(reader.GetOrdinal("Class")),
-                    Stream = reader.GetString(reader.GetOrdinal("Stream")),
+                    Stream = reader.IsDBNull(reader.GetOrdinal("Stream")) ? null : reader.GetString(reader.GetOrdinal("Stream")),
                     CommentType = reader.GetString(reader.GetOrdinal("CommentType")),
                     MinMark = !reader.IsDBNull(reader.GetOrdinal("MinMark"))
                         ? reader.GetDecimal(reader.GetOrdinal("MinMark")) : null,
