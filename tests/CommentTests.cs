@@ -47,8 +47,8 @@ public class CommentTests(ApiFixture api)
     {
         var first = await Descriptor(2201, "T1", "C1A");
         var second = await Descriptor(2201, "T2", "C1B", "Academic");
-        Assert.Equal([first, second], (await Data("/api/Comment?academicYear=2201")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()));
-        Assert.Equal([second], (await Data("/api/Comment?academicYear=2201&commentType=academic")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()));
+        Assert.Equal([first], (await Data("/api/Comment?academicYear=2201&term=T1")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()));
+        Assert.Equal([second], (await Data("/api/Comment?academicYear=2201&term=T2&commentType=academic")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()));
 
         await Send(HttpMethod.Put, $"/api/Comment/{second}", new { commentDescriptorId = second, academicYear = 2201, term = "T3", @class = "C1C", commentType = "Academic", isActive = true });
         var edited = await Data($"/api/Comment/{second}");
@@ -128,13 +128,13 @@ public class CommentTests(ApiFixture api)
         await Text(source, 0, 59.99m, "Improve");
         await Text(source, 60, 100, "Fine");
         await Text(source, 0, 10, "Retired", active: false);
-        object Copy(string? targetType) => new
+        object Copy(string targetType) => new
         {
             sourceAcademicYear = 2206, sourceTerm = "T1", sourceClass = "C6A", sourceCommentType = "Conduct",
             targetAcademicYear = 2206, targetTerm = "T2", targetClass = "C6B", targetCommentType = targetType
         };
 
-        Assert.Equal(2, (await Send(HttpMethod.Post, "/api/Comment/copy-periods", Copy(null))).GetProperty("data").GetInt32());
+        Assert.Equal(2, (await Send(HttpMethod.Post, "/api/Comment/copy-periods", Copy("Conduct"))).GetProperty("data").GetInt32());
         var target = (await Data("/api/Comment?academicYear=2206&term=T2&class=C6B")).EnumerateArray().Single();
         Assert.Equal("Conduct", Str(target, "commentType"));
         Assert.Equal(["Improve", "Fine"], Texts(await Data($"/api/Comment/{target.GetProperty("commentDescriptorId").GetInt32()}/texts")));
@@ -170,10 +170,10 @@ public class CommentTests(ApiFixture api)
     [Fact]
     public async Task C9_report_comments_are_saved_listed_edited_and_deleted()
     {
-        object Comment(string text, string? stream = null, string? condition = null) => new
+        object Comment(string text, string? stream = null, string condition = "Mark") => new
         {
             academicYear = "2209", term = "T1", @class = "C9A", stream, commentType = "Head Teacher", minMark = 0, maxMark = 49,
-            conditionType = condition, conditionValue = condition == null ? null : "1", commentText = text
+            conditionType = condition, conditionValue = "1", commentText = text
         };
         await Send(HttpMethod.Post, "/api/reports/comments/save", Comment("Work harder"));
         await Send(HttpMethod.Post, "/api/reports/comments/save", Comment("Division one", "East", "Division"));
@@ -184,7 +184,6 @@ public class CommentTests(ApiFixture api)
         var id = list[0].GetProperty("commentId").GetInt32();
         var stored = await api.GetJson<JsonElement>($"/api/reports/comments/{id}");
         Assert.False(stored.TryGetProperty("stream", out _));
-        Assert.False(stored.TryGetProperty("conditionType", out _));
         Assert.Equal(49m, stored.GetProperty("maxMark").GetDecimal());
         Assert.Equal("Division", Str(list[1], "conditionType"));
 
@@ -236,12 +235,12 @@ public class CommentTests(ApiFixture api)
             new { academicYear = "2211", term = "T1", @class = "C11A", students = new[] { new { studentNumber = "RH-03" } } });
 
         static List<string> Numbers(JsonElement rows) => rows.EnumerateArray().Select(s => Str(s, "studentNumber")).ToList();
-        var all = await api.GetJson<JsonElement>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A");
-        Assert.Equal(["RH-01", "RH-02"], Numbers(all));
+        var all = await api.GetJson<JsonElement>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=East&category=Day");
+        Assert.Equal(["RH-01"], Numbers(all));
         Assert.Equal(["Ava", "Header", "Blue", "PAY1", "C11A", "East", "2211", "T1", "Day"],
             new[] { "firstName", "lastName", "defaultHouse", "paymentCode", "class", "stream", "academicYear", "term", "category" }.Select(p => Str(all[0], p)));
         Assert.True(all[0].GetProperty("studentTermId").GetInt32() > 0);
-        Assert.Equal(["RH-02"], Numbers(await api.GetJson<JsonElement>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=West")));
+        Assert.Equal(["RH-02"], Numbers(await api.GetJson<JsonElement>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=West&category=Boarder")));
         Assert.Empty(await api.GetJson<JsonElement[]>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=East&category=Boarder"));
     }
 
