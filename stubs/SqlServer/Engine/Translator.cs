@@ -412,6 +412,15 @@ public sealed partial class Translator
                 return "(" + TableRef(jp.Join, sc, nullable) + ")";
             case OpenJsonTableReference oj:
                 return OpenJson(oj, sc);
+            case GlobalFunctionTableReference gf when gf.Name.Value.Equals("STRING_SPLIT", StringComparison.OrdinalIgnoreCase):
+                {
+                    var s = Expr(gf.Parameters[0], sc).Sql; var sep = Expr(gf.Parameters[1], sc).Sql;
+                    var alias = gf.Alias?.Value ?? "value";
+                    var src = new Source { Alias = alias };
+                    src.Cols.Add(new SCol { Name = "value", Type = SqlTypes.NVarChar(4000), Expr = Q(alias) + ".value" });
+                    sc.Sources.Add(src);
+                    return $"json_each('[\"' || replace(replace(replace({s}, '\\', '\\\\'), '\"', '\\\"'), {sep}, '\",\"') || '\"]') AS {Q(alias)}";
+                }
             default: throw NotSupported("table source " + tr.GetType().Name);
         }
     }
