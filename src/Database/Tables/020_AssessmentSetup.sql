@@ -11,7 +11,7 @@ CREATE TABLE dbo.asst_ClassSubjects
 (
     Class NVARCHAR(50) NOT NULL,
     SubjectCode NVARCHAR(50) NOT NULL
-        CONSTRAINT FK_asst_ClassSubjects_Subject REFERENCES dbo.asst_Subject (SubjectCode) ON DELETE CASCADE,
+        CONSTRAINT FK_asst_ClassSubjects_Subject REFERENCES dbo.asst_Subject (SubjectCode) ON DELETE CASCADE ON UPDATE CASCADE,
     CONSTRAINT PK_asst_ClassSubjects PRIMARY KEY (Class, SubjectCode)
 );
 
@@ -20,7 +20,7 @@ CREATE TABLE dbo.asst_SubjectPaper
 (
     PaperId INT IDENTITY(1,1) NOT NULL CONSTRAINT PK_asst_SubjectPaper PRIMARY KEY,
     SubjectCode NVARCHAR(50) NULL
-        CONSTRAINT FK_asst_SubjectPaper_Subject REFERENCES dbo.asst_Subject (SubjectCode) ON DELETE SET NULL,
+        CONSTRAINT FK_asst_SubjectPaper_Subject REFERENCES dbo.asst_Subject (SubjectCode) ON DELETE SET NULL ON UPDATE CASCADE,
     PaperName NVARCHAR(200) NULL,
     PaperOrder INT NULL,
     IsActive BIT NOT NULL,

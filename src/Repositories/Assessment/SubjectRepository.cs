@@ -50,10 +50,16 @@ public class SubjectRepository : ISubjectRepository
         var existingSubject = await _context.AsstSubjects.FindAsync(subjectId);
         if (existingSubject == null) return null;
 
-        existingSubject.SubjectCode = subject.SubjectCode;
         existingSubject.SubjectName = subject.SubjectName;
 
         await _context.SaveChangesAsync();
+        // SubjectCode is the principal key of the class-subject and paper links, which EF cannot
+        // change on a tracked row, so the code is changed in the database (the links follow it by
+        // ON UPDATE CASCADE) and the tracked row is let go.
+        await _context.AsstSubjects.Where(s => s.SubjectId == subjectId)
+            .ExecuteUpdateAsync(u => u.SetProperty(s => s.SubjectCode, subject.SubjectCode));
+        _context.Entry(existingSubject).State = EntityState.Detached;
+        existingSubject.SubjectCode = subject.SubjectCode;
         _logger.LogInformation("Updated subject {SubjectId}", subjectId);
         return existingSubject;
     }
