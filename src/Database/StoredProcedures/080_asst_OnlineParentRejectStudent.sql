@@ -1,0 +1,10 @@
+-- The school rejects a parent's student request: the PENDING link becomes REJECTED.
+-- Returns Success = 1, no row when the link is not PENDING.
+CREATE OR ALTER PROCEDURE dbo.asst_OnlineParentRejectStudent
+    @ParentStudentId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.asst_ChangeParentStudentStatus @ParentStudentId = @ParentStudentId,
+        @FromStatus = N'PENDING', @ToStatus = N'REJECTED';
+END
