@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Data.SqlClient;
 using System.Data;
 using LanvoVik.Data;
 using LanvoVik.DTOs.Parents;
@@ -6,8 +7,8 @@ using LanvoVik.DTOs.Parents;
 namespace LanvoVik.Repositories.Parents
 {
     /// <summary>
-    /// Every member reads or writes through a stored procedure on the connection that the injected
-    /// SchoolDbContext owns, so this class adds no SQL of its own. The column names read back and
+    /// Every member reads or writes through a stored procedure on a connection of its own, opened
+    /// with the injected SchoolDbContext's connection string, so this class adds no SQL of its own. The column names read back and
     /// the parameter names sent must match those procedures exactly.
     /// </summary>
     public class ParentRepository : IParentRepository
@@ -23,7 +24,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var parents = new List<ParentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -53,7 +54,7 @@ namespace LanvoVik.Repositories.Parents
         {
             ParentDTO? parent = null;
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -74,7 +75,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var parents = new List<ParentStudentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -95,7 +96,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var students = new List<ParentStudentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -118,7 +119,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<int> CreateParentAsync(CreateParentDTO dto)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -158,7 +159,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> AddExistingParentToStudentAsync(int parentId, AddExistingParentDTO dto)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -184,7 +185,7 @@ namespace LanvoVik.Repositories.Parents
 
         public async Task<bool> UpdateParentAsync(UpdateParentDTO dto)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -212,7 +213,7 @@ namespace LanvoVik.Repositories.Parents
 
         public async Task<bool> UpdateParentStudentAsync(int parentStudentId, UpdateParentStudentDTO dto)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -241,7 +242,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> RemoveParentFromStudentAsync(int parentStudentId)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -262,7 +263,7 @@ namespace LanvoVik.Repositories.Parents
 
         public async Task<bool> RestoreParentStudentAsync(int parentStudentId)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -287,7 +288,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> SetPrimaryParentAsync(int parentStudentId)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -312,7 +313,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> DeactivateParentAsync(int parentId)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -333,7 +334,7 @@ namespace LanvoVik.Repositories.Parents
 
         public async Task<bool> RestoreParentAsync(int parentId)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -458,7 +459,7 @@ namespace LanvoVik.Repositories.Parents
 
         public async Task<int> OnlineParentRegisterAsync(OnlineParentRegisterDTO dto, string passwordHash)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -505,7 +506,7 @@ namespace LanvoVik.Repositories.Parents
         {
             OnlineParentAuthDTO? parent = null;
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -544,7 +545,7 @@ namespace LanvoVik.Repositories.Parents
         {
             OnlineParentDTO? parent = null;
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -566,7 +567,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var students = new List<ParentStudentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -597,7 +598,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var dashboard = new ParentDashboardDTO();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -763,7 +764,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var requests = new List<ParentStudentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -789,7 +790,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var parents = new List<OnlineParentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -809,7 +810,7 @@ namespace LanvoVik.Repositories.Parents
         {
             var requests = new List<ParentStudentDTO>();
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -847,7 +848,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> OnlineParentRequestStudentAsync(int parentId, OnlineParentStudentRequestDTO dto)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -896,7 +897,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> OnlineParentCancelStudentRequestAsync(int parentId, int parentStudentId)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -916,7 +917,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<bool> OnlineParentChangePasswordAsync(int parentId, string passwordHash)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -936,7 +937,7 @@ namespace LanvoVik.Repositories.Parents
         /// </summary>
         public async Task<int> OnlineParentExpirePendingAsync()
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -959,7 +960,7 @@ namespace LanvoVik.Repositories.Parents
             string parameterName,
             int value)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -1023,7 +1024,7 @@ namespace LanvoVik.Repositories.Parents
         {
             OnlineParentRegistrationStatusDTO? status = null;
 
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
@@ -1114,7 +1115,7 @@ namespace LanvoVik.Repositories.Parents
     string? academicYear = null,
     string? term = null)
         {
-            using var connection = _context.Database.GetDbConnection();
+            using var connection = new SqlConnection(_context.Database.GetConnectionString());
             await connection.OpenAsync();
 
             using var command = connection.CreateCommand();
