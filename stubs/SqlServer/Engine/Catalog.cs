@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server (development and tests only): the catalog of T-SQL objects
-// (tables with their declared column types, table types, procedures) kept inside each SQLite file.
+// (tables with their declared column types, table types, procedures, views) kept inside each SQLite file.
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
 
@@ -45,7 +45,7 @@ public sealed class CatalogObject
 {
     public long Id { get; set; }
     public string Name { get; set; } = "";
-    /// <summary>U table, P procedure, TT table type.</summary>
+    /// <summary>U table, P procedure, V view, TT table type.</summary>
     public string Kind { get; set; } = "";
     public TableDef? Table { get; set; }
     public string? Text { get; set; }

@@ -1,5 +1,6 @@
 // Stand-in for Microsoft SQL Server (development and tests only): CREATE/ALTER/DROP of tables,
-// indexes, table types, procedures and databases, recorded in the catalog.
+// indexes, table types, procedures, views and databases, recorded in the catalog.
+using System.Collections.Concurrent;
 using Microsoft.Data.Sqlite;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
@@ -49,6 +50,15 @@ public sealed partial class EngineSession
                     if (pb is AlterProcedureStatement && existing?.Kind != "P")
                         throw new TsqlError(208, $"Invalid object name '{name}'.", 16, 1, true);
                     Catalog.Save(_conn, name, "P", null, FragmentText(pb));
+                    return Flow.Normal;
+                }
+            case ViewStatementBody vb when vb is CreateViewStatement or CreateOrAlterViewStatement or AlterViewStatement:
+                {
+                    var name = vb.SchemaObjectName.BaseIdentifier.Value;
+                    var existing = Catalog.Find(name);
+                    if (existing is not null && (vb is CreateViewStatement || existing.Kind != "V"))
+                        throw new TsqlError(2714, $"There is already an object named '{name}' in the database.", 16, 3, true);
+                    Catalog.Save(_conn, name, "V", null, FragmentText(vb));
                     return Flow.Normal;
                 }
             case CreateDatabaseStatement cd:
@@ -162,6 +172,16 @@ public sealed partial class EngineSession
             default:
                 throw Translator.NotSupported("the statement " + st.GetType().Name.Replace("Statement", ""));
         }
+    }
+
+    static readonly ConcurrentDictionary<string, ViewStatementBody> ViewCache = new();
+
+    /// <summary>The definition of a view of this database, or null when the name is not a view.</summary>
+    public ViewStatementBody? FindView(SchemaObjectName n)
+    {
+        if (n.DatabaseIdentifier is not null || Catalog.Find(n.BaseIdentifier.Value, "V")?.Text is not { } text) return null;
+        return ViewCache.GetOrAdd(text, t => ((TSqlScript)new TSql160Parser(true).Parse(new StringReader(t), out _))
+            .Batches.SelectMany(b => b.Statements).OfType<ViewStatementBody>().First());
     }
 
     void SaveTable(TableDef t)

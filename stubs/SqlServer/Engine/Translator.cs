@@ -343,6 +343,16 @@ public sealed partial class Translator
                         sc.Sources.Add(src);
                         return $"{Q(name)} AS {Q(alias)}";
                     }
+                    if (_s.FindView(nt.SchemaObject) is { } view)
+                    {
+                        // a view is its query, as a derived table under the reference's alias
+                        var q = QueryExpr(view.SelectStatement.QueryExpression, new Scope(null), top: false);
+                        var src = new Source { Alias = alias, TableName = name };
+                        for (int i = 0; i < q.Cols.Count; i++)
+                            src.Cols.Add(new SCol { Name = view.Columns.Count > i ? view.Columns[i].Value : q.Cols[i].Name, Type = q.Cols[i].Type, Expr = Q(alias) + "." + Q(q.SqlNames[i]) });
+                        sc.Sources.Add(src);
+                        return $"({q.Sql}) AS {Q(alias)}";
+                    }
                     var t = _s.ResolveTable(nt.SchemaObject);
                     AddTableSource(sc, t, alias, nullable);
                     return $"{t.SqliteName} AS {Q(alias)}";
