@@ -1,0 +1,13 @@
+-- Every fee structure that is not deleted, with its fee type's name.
+CREATE OR ALTER PROCEDURE dbo.spfin_GetAllFeeStructures
+AS
+BEGIN
+    SET NOCOUNT ON;
+
+    SELECT s.FeeStructureId, s.AcademicYear, s.Term, s.Class, s.Section, s.FeeTypeId, ft.FeeName,
+           s.Description, s.Amount, s.DueDate, s.IsOptional, s.Status
+    FROM dbo.fin_FeeStructure s
+    INNER JOIN dbo.fin_FeeType ft ON ft.FeeTypeId = s.FeeTypeId
+    WHERE s.Status <> N'Deleted'
+    ORDER BY s.AcademicYear, s.Term, s.Class, s.Section, ft.FeeName;
+END
