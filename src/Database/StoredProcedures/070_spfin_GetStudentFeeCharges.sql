@@ -1,6 +1,7 @@
 -- The fee lines charged to the class's students for the year and term (to one student term with
 -- @StudentTermId, to one section with @Section): ChargeSource 'FEE_STRUCTURE' lines carry their
--- structure's id and section, 'CARRIED_FORWARD' lines are balances brought from an earlier term.
+-- structure's id and section, 'CARRIED_FORWARD' lines (listed first) are balances brought from an
+-- earlier term.
 CREATE OR ALTER PROCEDURE dbo.spfin_GetStudentFeeCharges
     @AcademicYear NVARCHAR(20),
     @Term NVARCHAR(20),
@@ -21,5 +22,5 @@ BEGIN
       AND t.Class = @Class
       AND (@Section IS NULL OR t.Section = @Section)
       AND (@StudentTermId IS NULL OR f.StudentTermId = @StudentTermId)
-    ORDER BY f.StudentTermId, f.StudentFeeId;
+    ORDER BY f.StudentTermId, f.ChargeSource, f.FeeStructureId, f.StudentFeeId;
 END

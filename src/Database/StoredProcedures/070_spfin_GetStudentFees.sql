@@ -10,5 +10,5 @@ BEGIN
     FROM dbo.fin_StudentFee f
     INNER JOIN dbo.fin_vStudentTermBalance b ON b.StudentTermId = f.StudentTermId
     WHERE b.StudentNumber = @StudentNumber
-    ORDER BY b.AcademicYear DESC, b.Term DESC, f.StudentFeeId;
+    ORDER BY b.AcademicYear DESC, b.Term DESC, f.ChargeSource, f.FeeStructureId, f.StudentFeeId;
 END
