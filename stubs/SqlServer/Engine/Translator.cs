@@ -450,6 +450,13 @@ public sealed partial class Translator
         var j = Q(alias);
         var json = Expr(oj.Variable, sc).Sql;
         var path = oj.RowPattern is null ? "" : ", " + Expr(oj.RowPattern, sc).Sql;
+        // with a WITH clause an object (rather than an array) is one row
+        if (oj.SchemaDeclarationItems.Count > 0)
+        {
+            var doc = path.Length == 0 ? json : $"json_extract({json}{path})";
+            json = $"(CASE json_type({doc}) WHEN 'object' THEN json_array(json({doc})) ELSE {doc} END)";
+            path = "";
+        }
         var src = new Source { Alias = alias };
         if (oj.SchemaDeclarationItems.Count == 0)
         {
