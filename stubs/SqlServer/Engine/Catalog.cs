@@ -15,6 +15,8 @@ public sealed class ColumnDef
     public long Increment { get; set; } = 1;
     /// <summary>Default as SQLite expression text (already translated).</summary>
     public string? DefaultSql { get; set; }
+    /// <summary>A rowversion (timestamp) column: a new value on every insert and update of the row.</summary>
+    public bool RowVersion { get; set; }
 }
 
 public sealed class ConstraintDef

@@ -178,6 +178,11 @@ public sealed partial class EngineSession
         {
             if (cd.ComputedColumnExpression is not null) throw Translator.NotSupported("computed columns");
             var col = new ColumnDef { Name = cd.ColumnIdentifier.Value, Type = SqlTypes.FromDataType(cd.DataType) };
+            if (cd.DataType is SqlDataTypeReference { SqlDataTypeOption: SqlDataTypeOption.Timestamp or SqlDataTypeOption.Rowversion })
+            {
+                col.RowVersion = true;
+                col.DefaultSql = "tsql_rowversion()";
+            }
             if (cd.IdentityOptions is not null)
             {
                 col.Identity = true; col.Nullable = false;

@@ -127,6 +127,7 @@ public sealed partial class Translator
             if (a.AssignmentKind != AssignmentKind.Equals) v = Compound(a.AssignmentKind, new Ex(Q(alias) + "." + Q(col.Name), col.Type), v);
             sets.Add($"{Q(col.Name)} = {Conv(v, col.Type).Sql}");
         }
+        sets.AddRange(RowVersionSets(t));
         if (spec.WhereClause?.SearchCondition is not null) wheres.Add(Pred(spec.WhereClause.SearchCondition, sc));
         wheres.AddRange(sc.ExtraWhere);
         var plan = new DmlPlan { Target = t };
@@ -136,6 +137,10 @@ public sealed partial class Translator
             + (wheres.Count == 0 ? "" : " WHERE " + string.Join(" AND ", wheres.Select(w => "(" + w + ")"))) + ret;
         return plan;
     }
+
+    /// <summary>An updated row's rowversion columns take a new value.</summary>
+    public static IEnumerable<string> RowVersionSets(TableDef t) =>
+        t.Columns.Where(c => c.RowVersion).Select(c => $"{Q(c.Name)} = tsql_rowversion()");
 
     public DmlPlan Delete(DeleteStatement st)
     {

@@ -160,6 +160,7 @@ public static class Functions
             return s.Length > len ? new string('*', len) : s.PadLeft(len);
         });
         F(c, "tsql_isnumeric", a => a[0] switch { null => 0L, long or double => 1L, var v => double.TryParse(Values.ToStr(v).Trim(), NumberStyles.Any, Inv, out _) ? 1L : 0L });
+        F(c, "tsql_rowversion", _ => NextRowVersion(), false);
         F(c, "tsql_newid", _ => Guid.NewGuid().ToString("D").ToUpperInvariant(), false);
         F(c, "tsql_round", a =>
         {
@@ -214,6 +215,21 @@ public static class Functions
         F(c, "tsql_object_id", a => a[0] is null ? null : session.ObjectId(Values.ToStr(a[0]!), a.Length > 1 ? a[1] as string : null), false);
         F(c, "tsql_type_id", a => a[0] is null ? null : session.TypeId(Values.ToStr(a[0]!)), false);
         F(c, "tsql_object_name", a => a[0] is null ? null : session.ObjectName(Values.ToLong(a[0]!)), false);
+    }
+
+    static long _rowVersion;
+    /// <summary>
+    /// The next rowversion value: eight bytes, big-endian, increasing and unique across the server's
+    /// databases (SQL Server counts per database) and across restarts, as it starts from the clock.
+    /// </summary>
+    static byte[] NextRowVersion()
+    {
+        long prev, next;
+        do { prev = Interlocked.Read(ref _rowVersion); next = Math.Max(prev + 1, DateTime.UtcNow.Ticks); }
+        while (Interlocked.CompareExchange(ref _rowVersion, next, prev) != prev);
+        var bytes = BitConverter.GetBytes(next);
+        if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
+        return bytes;
     }
 
     static decimal Pow10(int n) { decimal r = 1; for (int i = 0; i < n; i++) r *= 10; return r; }
