@@ -12,14 +12,8 @@ namespace SchoolApi.Tests;
 [Collection("api")]
 public class TimetableTests(ApiFixture api)
 {
-    private async Task<JsonElement> Call(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
-    {
-        using var request = new HttpRequestMessage(method, "/api/timetable/" + url) { Content = body == null ? null : JsonContent.Create(body) };
-        using var response = await api.Client.SendAsync(request);
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.StatusCode == expected, $"{method} {url}: {(int)response.StatusCode} {text}");
-        return JsonDocument.Parse(text).RootElement.Clone();
-    }
+    private Task<JsonElement> Call(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK) =>
+        api.Send(method, "/api/timetable/" + url, body, expected);
 
     private Task<JsonElement> Get(string url, HttpStatusCode expected = HttpStatusCode.OK) => Call(HttpMethod.Get, url, null, expected);
 
@@ -83,7 +77,8 @@ public class TimetableTests(ApiFixture api)
     [Fact]
     public async Task M1_term_weeks_are_the_monday_weeks_of_the_term_dates()
     {
-        await api.ExecuteSql("INSERT INTO dbo.TermSettings (AcademicYear, Term, TermBegin, TermEnd) VALUES (N'TT-M1', N'T1', '2031-01-08', '2031-03-26')");
+        await api.Send(HttpMethod.Post, "/api/reports/term-setup/set-dates",
+            new { academicYear = "TT-M1", term = "T1", termBegin = "2031-01-08", termEnd = "2031-03-26", nextTermBegin = "2031-04-20" });
 
         var weeks = await Get("term-weeks?academicYear=TT-M1&term=T1");
         Assert.Equal(12, weeks.GetArrayLength());

@@ -131,19 +131,6 @@ CREATE TABLE dbo.sft_StaffAllocation
     ModifiedBy NVARCHAR(100) NULL
 );
 
--- Term dates (the EF entity TermSetting); the timetable's term weeks are the weeks of these dates.
-IF OBJECT_ID(N'dbo.TermSettings', N'U') IS NULL
-CREATE TABLE dbo.TermSettings
-(
-    TermId INT IDENTITY(1,1) NOT NULL CONSTRAINT PK_TermSettings PRIMARY KEY,
-    AcademicYear NVARCHAR(20) NOT NULL,
-    Term NVARCHAR(20) NOT NULL,
-    TermBegin DATE NULL,
-    TermEnd DATE NULL,
-    NextTermBegin DATE NULL,
-    CONSTRAINT UQ_TermSettings_AcademicYear_Term UNIQUE (AcademicYear, Term)
-);
-
 IF OBJECT_ID(N'dbo.tt_Room', N'U') IS NULL
 CREATE TABLE dbo.tt_Room
 (
