@@ -124,7 +124,7 @@ namespace LanvoVik.Repositories
                         CacheCreated = reader.IsDBNull(3) ? null : reader.GetDateTime(3),
                         CacheAgeMinutes = reader.IsDBNull(4) ? 0 : reader.GetInt32(4),
                         LastRefreshed = reader.IsDBNull(5) ? DateTime.Now : reader.GetDateTime(5),
-                        IsCacheReady = reader.GetBoolean(6)
+                        IsCacheReady = reader.GetInt32(6) == 1
                     };
                 }
             }
