@@ -44,7 +44,7 @@ public class AssessmentTests(ApiFixture api)
         Int((await Post("/api/Paper/components", new { paperId, componentCode = code, maxScore, isActive = true })).GetProperty("data"), "componentId");
 
     /// <summary>Adds the students to the master list and to the term (stream North, category Day); returns number → StudentTermId.</summary>
-    private async Task<Dictionary<string, int>> Enrol(string year, string term, string cls, params string[] numbers)
+    internal async Task<Dictionary<string, int>> Enrol(string year, string term, string cls, params string[] numbers)
     {
         await Post("/api/Master/bulk-upsert", numbers.Select(n => new { studentNumber = n, firstName = "F" + n, lastName = "L" + n }).ToArray());
         await Post("/api/Basic/add-students-to-term", new
@@ -55,7 +55,7 @@ public class AssessmentTests(ApiFixture api)
         return roster.EnumerateArray().ToDictionary(s => Text(s, "studentNumber"), s => Int(s, "studentTermId"));
     }
 
-    private Task<JsonElement> ConfigureClass(string year, string term, string cls, params (string Code, bool Compulsory, int? Max)[] subjects) =>
+    internal Task<JsonElement> ConfigureClass(string year, string term, string cls, params (string Code, bool Compulsory, int? Max)[] subjects) =>
         Post("/api/OptionalSubjects/configure-class", new
         {
             academicYear = year, term, @class = cls,
@@ -80,13 +80,13 @@ public class AssessmentTests(ApiFixture api)
     private static string Structure(string year, string term, string cls, string subject) =>
         $"{Config}/structure?academicYear={year}&term={term}&className={cls}&subjectCode={subject}";
 
-    private sealed record Setup(int ConfigurationId, int Paper1, int Paper2, Dictionary<string, int> C);
+    internal sealed record Setup(int ConfigurationId, int Paper1, int Paper2, Dictionary<string, int> C);
 
     /// <summary>
     /// A subject with two papers, configured for the year/term/class: paper 1 has A1, A2 (out of 3),
     /// CW (CALCULATED, 20%), EOT (out of 100, 80%) and TOTAL (RESULT); paper 2 has EXAM (out of 50) and TOTAL.
     /// </summary>
-    private async Task<Setup> Build(string year, string term, string cls, string subject)
+    internal async Task<Setup> Build(string year, string term, string cls, string subject)
     {
         await Subjects(subject);
         var id = await Configuration(year, term, cls, subject);
@@ -105,7 +105,7 @@ public class AssessmentTests(ApiFixture api)
         return new Setup(id, p1, p2, c);
     }
 
-    private Task<JsonElement> Marks(params (int StudentTermId, int ComponentId, decimal? Mark)[] rows) =>
+    internal Task<JsonElement> Marks(params (int StudentTermId, int ComponentId, decimal? Mark)[] rows) =>
         Post("/api/Marks/bulk", new { rows = rows.Select(r => new { studentTermId = r.StudentTermId, componentId = r.ComponentId, mark = r.Mark }) });
 
     private Task<JsonElement> Grid(string year, string term, string cls, string subject, string kind = "load-grid") =>

@@ -5,8 +5,9 @@ using System.Text.Json;
 namespace SchoolApi.Tests;
 
 /// <summary>
-/// Comment and report jobs C1-C4, C6-C11: comment descriptors and texts, comment types, the comment
-/// for a mark, copies, mark-range validation, report comments, term dates and report-card headers.
+/// Comment and report jobs C1-C4, C6-C15: comment descriptors and texts, comment types, the comment
+/// for a mark, copies, mark-range validation, report comments, term dates, report-card headers and
+/// the report-card cache.
 /// Each test uses its own academic years and classes, because the database is shared.
 /// </summary>
 [Collection("api")]
@@ -40,7 +41,55 @@ public class CommentTests(ApiFixture api)
 
     private static List<string> Texts(JsonElement texts) => texts.EnumerateArray().Select(t => Str(t, "commentText")).ToList();
 
-    // ---------------- C1-C4, C6-C11: one test per job ----------------
+    private const string Cache = "/api/ReportCache";
+
+    /// <summary>
+    /// Class <paramref name="cls"/> of year/term T1 taking <paramref name="subject"/> (two papers, see
+    /// AssessmentTests.Build): students cls-01 and cls-02 in stream North, category Day, cls-03 in stream
+    /// South, category Boarder. cls-01 has paper 1 marks A1 3, A2 2, EOT 70 and paper 2 EXAM 45; cls-02
+    /// paper 2 EXAM 20; cls-03 none.
+    /// </summary>
+    private async Task CacheClass(string year, string cls, string subject)
+    {
+        var assessment = new AssessmentTests(api);
+        var setup = await assessment.Build(year, "T1", cls, subject);
+        await Send(HttpMethod.Post, "/api/Master/bulk-insert", new[] { new { studentNumber = cls + "-03", firstName = "Sam", lastName = "South" } });
+        await Send(HttpMethod.Post, "/api/Basic/add-students-to-term", new
+        {
+            academicYear = year, term = "T1", students = new[] { new { studentNumber = cls + "-03", @class = cls, stream = "South", category = "Boarder" } }
+        });
+        var ids = await assessment.Enrol(year, "T1", cls, cls + "-01", cls + "-02");
+        await assessment.ConfigureClass(year, "T1", cls, (subject, true, null));
+        int first = ids[cls + "-01"], second = ids[cls + "-02"];
+        await assessment.Marks((first, setup.C["A1"], 3), (first, setup.C["A2"], 2), (first, setup.C["EOT"], 70), (first, setup.C["EXAM"], 45),
+            (second, setup.C["EXAM"], 20));
+    }
+
+    private async Task<JsonElement> Refresh(string route, object body) =>
+        (await Send(HttpMethod.Post, $"{Cache}/{route}", body)).GetProperty("result");
+
+    private async Task<int> CachedStudents(string year, string cls, string? stream = null) =>
+        (await api.GetJson<JsonElement>($"{Cache}/student-count?academicYear={year}&term=T1&class_={cls}{(stream == null ? "" : "&stream=" + stream)}"))
+            .GetProperty("count").GetInt32();
+
+    /// <summary>The class's cache rows as text, read straight from the table (no endpoint reads its marks).</summary>
+    private async Task<List<string>> CacheRows(string year, string cls)
+    {
+        await using var connection = new Microsoft.Data.SqlClient.SqlConnection(api.ConnectionString);
+        await connection.OpenAsync();
+        await using var command = new Microsoft.Data.SqlClient.SqlCommand(
+            "SELECT StudentNumber, Stream, Category, SubjectCode, PaperOrder, A1, A2, CW, EOT_Mark, Total_Score, Grade, SubjectTotal, SubjectGrade, Points " +
+            "FROM dbo.ReportCardCache WHERE AcademicYear = @Year AND Term = 'T1' AND Class = @Class ORDER BY StudentNumber, PaperOrder", connection);
+        command.Parameters.AddWithValue("@Year", year);
+        command.Parameters.AddWithValue("@Class", cls);
+        var rows = new List<string>();
+        await using var reader = await command.ExecuteReaderAsync();
+        while (await reader.ReadAsync())
+            rows.Add(string.Join(" ", Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? "-" : Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture))));
+        return rows;
+    }
+
+    // ---------------- C1-C4, C6-C15: one test per job ----------------
 
     [Fact]
     public async Task C1_comment_descriptors_are_created_listed_edited_and_deleted()
@@ -244,6 +293,73 @@ public class CommentTests(ApiFixture api)
         Assert.Empty(await api.GetJson<JsonElement[]>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=East&category=Boarder"));
     }
 
+    [Fact]
+    public async Task C12_cache_status_statistics_and_summary_describe_the_cached_classes()
+    {
+        await CacheClass("2312", "CS12", "CS12MTC");
+        await Refresh("refresh", new { academicYear = "2312", term = "T1", @class = "CS12" });
+
+        var status = await api.GetJson<JsonElement>($"{Cache}/status");
+        Assert.True(status.GetProperty("isReady").GetBoolean());
+        var statistics = status.GetProperty("statistics");
+        Assert.True(statistics.GetProperty("isCacheReady").GetBoolean());
+        Assert.True(statistics.GetProperty("studentCount").GetInt32() >= 3 && statistics.GetProperty("totalRows").GetInt32() >= 6);
+
+        static List<string> Classes(JsonElement summary) => summary.EnumerateArray().Where(s => Str(s, "class") == "CS12")
+            .Select(s => $"{Str(s, "academicYear")} {Str(s, "term")} {Str(s, "stream")} {s.GetProperty("studentCount")} {s.GetProperty("subjectRecords")}").ToList();
+        var both = await api.GetJson<JsonElement>($"{Cache}/statistics");
+        Assert.True(both.GetProperty("statistics").GetProperty("classCombinations").GetInt32() >= 1);
+        Assert.Equal(["2312 T1 North 2 4", "2312 T1 South 1 2"], Classes(both.GetProperty("summary")));
+        Assert.Equal(["2312 T1 North 2 4", "2312 T1 South 1 2"], Classes((await api.GetJson<JsonElement>($"{Cache}/summary")).GetProperty("summary")));
+    }
+
+    [Fact]
+    public async Task C13_refresh_rebuilds_a_class_by_stream_by_category_whole_or_all_classes()
+    {
+        await CacheClass("2313", "CS13", "CS13MTC");
+        object Body(string? stream = null, string? category = null) => new { academicYear = "2313", term = "T1", @class = "CS13", stream, category };
+
+        var south = await Refresh("refresh-with-stream", Body(stream: "South"));
+        Assert.Equal("SUCCESS 2", $"{Str(south, "status")} {south.GetProperty("rowsAffected")}");
+        Assert.Equal(1, await CachedStudents("2313", "CS13"));
+        Assert.Equal(4, (await Refresh("refresh-with-category", Body(category: "Day"))).GetProperty("rowsAffected").GetInt32());
+        Assert.Equal(3, await CachedStudents("2313", "CS13"));
+        Assert.Equal(6, (await Refresh("refresh", Body())).GetProperty("rowsAffected").GetInt32());
+        Assert.True((await Refresh("refresh-all", new { })).GetProperty("rowsAffected").GetInt32() >= 6);
+        Assert.Equal(6, (await CacheRows("2313", "CS13")).Count);
+
+        await Send(HttpMethod.Post, $"{Cache}/refresh", new { academicYear = "2313", term = "T1" }, HttpStatusCode.BadRequest);
+    }
+
+    [Fact]
+    public async Task C14_cache_check_and_student_count_follow_the_filter()
+    {
+        await CacheClass("2314", "CS14", "CS14MTC");
+        var before = await api.GetJson<JsonElement>($"{Cache}/validate?academicYear=2314&term=T1&class_=CS14");
+        Assert.Equal("False 0", $"{before.GetProperty("isValid")} {before.GetProperty("studentCount")}");
+
+        await Refresh("refresh", new { academicYear = "2314", term = "T1", @class = "CS14" });
+        var north = await api.GetJson<JsonElement>($"{Cache}/validate?academicYear=2314&term=T1&class_=CS14&stream=North");
+        Assert.Equal("True 2 North", $"{north.GetProperty("isValid")} {north.GetProperty("studentCount")} {Str(north, "stream")}");
+        Assert.Equal(3, await CachedStudents("2314", "CS14"));
+        Assert.Equal(1, await CachedStudents("2314", "CS14", "South"));
+    }
+
+    [Fact]
+    public async Task C15_clearing_the_cache_removes_only_the_filtered_rows()
+    {
+        await CacheClass("2315", "CS15", "CS15MTC");
+        await Refresh("refresh", new { academicYear = "2315", term = "T1", @class = "CS15" });
+        object Clear(string? stream = null) => new { academicYear = "2315", term = "T1", @class = "CS15", stream };
+
+        Assert.True((await Send(HttpMethod.Post, $"{Cache}/clear", Clear("South"))).GetProperty("cleared").GetBoolean());
+        Assert.Equal(2, await CachedStudents("2315", "CS15"));
+        Assert.True((await Send(HttpMethod.Post, $"{Cache}/clear", Clear())).GetProperty("cleared").GetBoolean());
+        Assert.Equal(0, await CachedStudents("2315", "CS15"));
+        var again = await Send(HttpMethod.Post, $"{Cache}/clear", Clear());
+        Assert.Equal("False No cache to clear", $"{again.GetProperty("cleared")} {Str(again, "message")}");
+    }
+
     // ---------------- Rules ----------------
 
     [Fact]
@@ -284,5 +400,30 @@ public class CommentTests(ApiFixture api)
         var issues = result.GetProperty("issues").EnumerateArray()
             .Select(i => $"{Str(i, "severity")}:{i.GetProperty("affectedCommentId").GetInt32()}").ToList();
         Assert.Equal([$"Error:{low}", $"Warning:{upper}"], issues);
+    }
+
+    [Fact]
+    public async Task Cache_rows_hold_the_paper_results_and_the_graded_average_of_the_papers()
+    {
+        await CacheClass("2321", "CSR", "CSRMTC");
+        var grades = new List<int>();
+        foreach (var (min, grade) in new[] { (0m, "F9"), (50m, "C5"), (80m, "D1") })
+            grades.Add((await Send(HttpMethod.Post, "/api/GradeScale", new { minMark = min, maxMark = min + 29.99m, grade, remark = grade, isActive = true },
+                HttpStatusCode.Created)).GetProperty("data").GetProperty("gradeId").GetInt32());
+        try
+        {
+            await Refresh("refresh", new { academicYear = "2321", term = "T1", @class = "CSR" });
+            Assert.Equal([
+                "CSR-01 North Day CSRMTC 1 3.00 2.00 16.67 70.00 72.67 C5 81.34 D1 1",
+                "CSR-01 North Day CSRMTC 2 45.00 - - - 90.00 D1 81.34 D1 1",
+                "CSR-02 North Day CSRMTC 1 - - - - - - 40.00 F9 3",
+                "CSR-02 North Day CSRMTC 2 20.00 - - - 40.00 F9 40.00 F9 3",
+                "CSR-03 South Boarder CSRMTC 1 - - - - - - - - -",
+                "CSR-03 South Boarder CSRMTC 2 - - - - - - - - -"], await CacheRows("2321", "CSR"));
+        }
+        finally
+        {
+            foreach (var id in grades) await Send(HttpMethod.Delete, $"/api/GradeScale/{id}");
+        }
     }
 }
