@@ -25,18 +25,8 @@ BEGIN
 
     BEGIN TRANSACTION;
 
-    SELECT TOP (1) @TargetId = CommentDescriptorId
-    FROM dbo.asst_CommentDescriptor
-    WHERE AcademicYear = @TargetAcademicYear AND Term = @TargetTerm AND Class = @TargetClass
-      AND CommentType = @TargetCommentType
-    ORDER BY IsActive DESC, CommentDescriptorId;
-
-    IF @TargetId IS NULL
-    BEGIN
-        INSERT INTO dbo.asst_CommentDescriptor (AcademicYear, Term, Class, CommentType, IsActive, CreatedDate)
-        VALUES (@TargetAcademicYear, @TargetTerm, @TargetClass, @TargetCommentType, 1, GETDATE());
-        SET @TargetId = CAST(SCOPE_IDENTITY() AS INT);
-    END
+    EXEC dbo.asstsp_GetOrAddCommentDescriptor @TargetAcademicYear, @TargetTerm, @TargetClass, @TargetCommentType,
+         @TargetId OUTPUT;
 
     INSERT INTO dbo.asst_CommentText (CommentDescriptorId, CommentText, MinMark, MaxMark, IsActive, CreatedDate)
     SELECT @TargetId, t.CommentText, t.MinMark, t.MaxMark, 1, GETDATE()
