@@ -5,7 +5,7 @@ using System.Text.Json;
 namespace SchoolApi.Tests;
 
 /// <summary>
-/// Comment and report jobs C1-C4, C6-C15: comment descriptors and texts, comment types, the comment
+/// Comment and report jobs C1-C15: comment descriptors and texts, comment types, the comment
 /// for a mark, copies, mark-range validation, report comments, term dates, report-card headers and
 /// the report-card cache.
 /// Each test uses its own academic years and classes, because the database is shared.
@@ -89,7 +89,7 @@ public class CommentTests(ApiFixture api)
         return rows;
     }
 
-    // ---------------- C1-C4, C6-C15: one test per job ----------------
+    // ---------------- C1-C15: one test per job ----------------
 
     [Fact]
     public async Task C1_comment_descriptors_are_created_listed_edited_and_deleted()
@@ -168,6 +168,31 @@ public class CommentTests(ApiFixture api)
         var comment = (await ByMark(2204, "T1", "C4A", 72.5m)).GetProperty("data");
         Assert.Equal(good, comment.GetProperty("commentTextId").GetInt32());
         Assert.Equal("Strong", Str(comment, "commentText"));
+    }
+
+    [Fact]
+    public async Task C5_comment_texts_are_inserted_updated_and_deleted_in_bulk()
+    {
+        object Bulk(params (decimal Min, decimal Max, string Text)[] texts) => new
+        {
+            academicYear = 2205, term = "T1", @class = "C5A", commentType = "Conduct",
+            comments = texts.Select(t => new { minMark = t.Min, maxMark = t.Max, commentText = t.Text, isActive = true })
+        };
+        Assert.Equal(2, (await Send(HttpMethod.Post, "/api/Comment/bulk-insert", Bulk((0, 49.99m, "Weak"), (50, 79.99m, "Fair")))).GetProperty("data").GetInt32());
+        Assert.Equal(1, (await Send(HttpMethod.Post, "/api/Comment/bulk-insert", Bulk((80, 100, "Top")))).GetProperty("data").GetInt32());
+        var descriptor = (await Data("/api/Comment?academicYear=2205&term=T1&class=C5A")).EnumerateArray().Single().GetProperty("commentDescriptorId").GetInt32();
+        var texts = await Data($"/api/Comment/{descriptor}/texts");
+        Assert.Equal(["Weak", "Fair", "Top"], Texts(texts));
+        Assert.Equal("Fair", Str((await ByMark(2205, "T1", "C5A", 79.99m)).GetProperty("data"), "commentText"));
+        await Send(HttpMethod.Post, "/api/Comment/bulk-insert", Bulk(), HttpStatusCode.BadRequest);
+
+        int Id(int i) => texts[i].GetProperty("commentTextId").GetInt32();
+        object Edit(int id, decimal min, decimal max, string text) =>
+            new { commentTextId = id, commentDescriptorId = descriptor, minMark = min, maxMark = max, commentText = text, isActive = true };
+        await Send(HttpMethod.Put, "/api/Comment/bulk-update", new[] { Edit(Id(0), 0, 49.99m, "Poor"), Edit(Id(2), 80, 100, "Excellent") });
+        Assert.Equal(["Poor", "Fair", "Excellent"], Texts(await Data($"/api/Comment/{descriptor}/texts")));
+        await Send(HttpMethod.Delete, "/api/Comment/bulk-delete", new[] { Id(0), Id(1) });
+        Assert.Equal(["Excellent"], Texts(await Data($"/api/Comment/{descriptor}/texts")));
     }
 
     [Fact]
