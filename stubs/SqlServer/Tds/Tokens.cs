@@ -83,7 +83,10 @@ internal static class Tokens
         for (int c = 0; c < types.Length; c++)
         {
             w.U32(0);
-            w.U16((ushort)((rs.Columns[c].Nullable ? 0x01 : 0x00) | 0x08)); // nullable?, updateable unknown
+            // every type goes out in its nullable form (INTN, BITN, ...) with a length before each value,
+            // so every column is flagged nullable: SqlClient reads a column flagged NOT NULL in the
+            // fixed form of its type, without that length
+            w.U16(0x01 | 0x08); // nullable, updateable unknown
             TdsTypes.WriteTypeInfo(w, types[c]);
             w.BVarChar(rs.Columns[c].Name);
         }
