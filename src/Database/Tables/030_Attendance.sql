@@ -48,3 +48,29 @@ CREATE TABLE dbo.att_AttendanceSession
     EndTime TIME NULL,
     IsActive BIT NOT NULL
 );
+
+-- One session's marks for a class, sent by the bulk session save: one row per student.
+IF TYPE_ID(N'dbo.AttendanceSessionTVP') IS NULL
+CREATE TYPE dbo.AttendanceSessionTVP AS TABLE
+(
+    StudentNumber NVARCHAR(50) NULL,
+    Status NVARCHAR(20) NULL
+);
+
+-- The days of a report period, one row per enrolled student and date, as the report procedures
+-- build them (rpt_GetAttendanceDays): the status shown and which count the day falls in.
+IF TYPE_ID(N'dbo.AttendanceDayTVP') IS NULL
+CREATE TYPE dbo.AttendanceDayTVP AS TABLE
+(
+    StudentNumber NVARCHAR(50) NOT NULL,
+    FirstName NVARCHAR(100) NULL,
+    LastName NVARCHAR(100) NULL,
+    OtherName NVARCHAR(100) NULL,
+    Stream NVARCHAR(50) NULL,
+    AttendanceDate DATE NOT NULL,
+    AttendanceStatus NVARCHAR(20) NOT NULL,
+    IsPresent INT NOT NULL,
+    IsAbsent INT NOT NULL,
+    IsHoliday INT NOT NULL,
+    IsWeekend INT NOT NULL
+);
