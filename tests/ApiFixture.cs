@@ -1,6 +1,8 @@
 using System.Diagnostics;
+using System.Net;
 using System.Net.Http.Json;
 using System.Text;
+using System.Text.Json;
 using SqlServerStandIn;
 
 namespace SchoolApi.Tests;
@@ -84,6 +86,17 @@ public sealed class ApiFixture : IDisposable
         var configuration = output.Parent!.Name;
         var root = output.Parent.Parent!.Parent!.Parent!.FullName;
         return Path.Combine(root, "src", "bin", configuration, output.Name, "SchoolApi.dll");
+    }
+
+    /// <summary>Sends the request, asserts the status code and returns the JSON body (default when it is not JSON).</summary>
+    public async Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
+    {
+        using var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
+        using var response = await Client.SendAsync(request);
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.StatusCode == expected, $"{method} {url}: {(int)response.StatusCode} {text}");
+        var json = response.Content.Headers.ContentType?.MediaType?.Contains("json") == true;
+        return json ? JsonDocument.Parse(text).RootElement.Clone() : default;
     }
 
     public async Task<T> GetJson<T>(string url)

@@ -21,15 +21,8 @@ public class StudentTests(ApiFixture api)
         defaultStream = stream, category, paymentCode, status
     };
 
-    private async Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
-    {
-        using var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
-        using var response = await Client.SendAsync(request);
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.StatusCode == expected, $"{method} {url}: {(int)response.StatusCode} {text}");
-        var json = response.Content.Headers.ContentType?.MediaType?.Contains("json") == true;
-        return json ? JsonDocument.Parse(text).RootElement.Clone() : default;
-    }
+    private Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK) =>
+        api.Send(method, url, body, expected);
 
     private Task<JsonElement> Post(string url, object body, HttpStatusCode expected = HttpStatusCode.OK) =>
         Send(HttpMethod.Post, url, body, expected);
