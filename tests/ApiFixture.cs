@@ -88,7 +88,15 @@ public sealed class ApiFixture : IDisposable
         return Path.Combine(root, "src", "bin", configuration, output.Name, "SchoolApi.dll");
     }
 
-    /// <summary>Sends the request, asserts the status code and returns the JSON body (default when it is not JSON).</summary>
+    public async Task<T> GetJson<T>(string url)
+    {
+        var response = await Client.GetAsync(url);
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{url}: {(int)response.StatusCode} {body}");
+        return (await response.Content.ReadFromJsonAsync<T>())!;
+    }
+
+    /// <summary>Sends a request, checks the status code and returns the JSON body (default when not JSON).</summary>
     public async Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
     {
         using var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
@@ -97,14 +105,6 @@ public sealed class ApiFixture : IDisposable
         Assert.True(response.StatusCode == expected, $"{method} {url}: {(int)response.StatusCode} {text}");
         var json = response.Content.Headers.ContentType?.MediaType?.Contains("json") == true;
         return json ? JsonDocument.Parse(text).RootElement.Clone() : default;
-    }
-
-    public async Task<T> GetJson<T>(string url)
-    {
-        var response = await Client.GetAsync(url);
-        var body = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, $"{url}: {(int)response.StatusCode} {body}");
-        return (await response.Content.ReadFromJsonAsync<T>())!;
     }
 
     public void Dispose()
