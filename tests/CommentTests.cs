@@ -13,16 +13,9 @@ namespace SchoolApi.Tests;
 [Collection("api")]
 public class CommentTests(ApiFixture api)
 {
-    private HttpClient Client => api.Client;
 
-    private async Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
-    {
-        using var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
-        using var response = await Client.SendAsync(request);
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.StatusCode == expected, $"{method} {url}: {(int)response.StatusCode} {text}");
-        return text.Length == 0 ? default : JsonDocument.Parse(text).RootElement.Clone();
-    }
+    private Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK) =>
+        api.Send(method, url, body, expected);
 
     private async Task<JsonElement> Data(string url) => (await api.GetJson<JsonElement>(url)).GetProperty("data");
 
