@@ -13,7 +13,6 @@ namespace SchoolApi.Tests;
 [Collection("api")]
 public class CommentTests(ApiFixture api)
 {
-
     private Task<JsonElement> Send(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK) =>
         api.Send(method, url, body, expected);
 
