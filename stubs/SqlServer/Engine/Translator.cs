@@ -167,7 +167,8 @@ public sealed partial class Translator
                 {
                     var parts = Spec(qs, outer, out var assign);
                     var names = UniqueNames(parts.Cols);
-                    return new Query { Sql = parts.Render(null, names), Cols = parts.Cols, SqlNames = names, Assign = assign };
+                    var q = new Query { Sql = parts.Render(null, names), Cols = parts.Cols, SqlNames = names, Assign = assign };
+                    return qs.ForClause is JsonForClause jf ? ForJson(q, jf) : q;
                 }
             case QueryParenthesisExpression qp:
                 {
@@ -194,6 +195,28 @@ public sealed partial class Translator
                 }
             default: throw NotSupported(qe.GetType().Name);
         }
+    }
+
+    /// <summary>
+    /// FOR JSON PATH: one nvarchar(max) value, the rows as an array of objects named by the columns,
+    /// NULL members left out (bit as true/false), and NULL when there is no row.
+    /// </summary>
+    Query ForJson(Query q, JsonForClause jf)
+    {
+        if (jf.Options.Any(o => o.OptionKind != JsonForClauseOptions.Path)) throw NotSupported("FOR JSON other than PATH");
+        if (q.Cols.Any(c => SqlTypes.IsTemporal(c.Type))) throw NotSupported("FOR JSON of date and time columns");
+        var pairs = q.Cols.Select((c, i) =>
+        {
+            var v = "__j." + Q(q.SqlNames[i]);
+            return Lit(c.Name) + ", " + (c.Type.Kind == SqlTypeKind.Bit ? $"json(CASE WHEN {v} IS NULL THEN NULL WHEN {v} THEN 'true' ELSE 'false' END)" : v);
+        });
+        var array = $"json_group_array(json(json_patch('{{}}', json_object({string.Join(", ", pairs)}))))";
+        return new Query
+        {
+            Sql = $"SELECT CASE WHEN COUNT(*) > 0 THEN {array} END AS \"JSON\" FROM ({q.Sql}) AS __j",
+            Cols = new() { new OutCol("JSON_F52E2B61-18A1-11d1-B105-00805F49916B", SqlTypes.NVarCharMax) },
+            SqlNames = new() { "JSON" }
+        };
     }
 
     static string Member(Query q) => q.Sql.Contains(" ORDER BY ") || q.Sql.Contains(" LIMIT ") || q.Sql.StartsWith("WITH") ? $"SELECT * FROM ({q.Sql})" : q.Sql;
