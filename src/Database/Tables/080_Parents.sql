@@ -53,3 +53,22 @@ CREATE TABLE dbo.asst_ParentStudent
     ModifiedDate DATETIME2 NULL,
     CONSTRAINT UQ_asst_ParentStudent_ParentId_StudentNumber UNIQUE (ParentId, StudentNumber)
 );
+
+-- Announcements shown on the parent dashboard while StartDate..EndDate (no EndDate: open-ended)
+-- holds the day. TargetAudience NULL or 'ALL' is for everyone, 'PARENTS' for parents only. Nothing
+-- in the program writes them: the school's own tools add the rows.
+IF OBJECT_ID(N'dbo.asst_Announcement', N'U') IS NULL
+CREATE TABLE dbo.asst_Announcement
+(
+    AnnouncementId INT IDENTITY(1,1) NOT NULL CONSTRAINT PK_asst_Announcement PRIMARY KEY,
+    Title NVARCHAR(200) NOT NULL,
+    Message NVARCHAR(MAX) NOT NULL,
+    AnnouncementType NVARCHAR(50) NOT NULL CONSTRAINT DF_asst_Announcement_AnnouncementType DEFAULT N'GENERAL',
+    Priority NVARCHAR(20) NOT NULL CONSTRAINT DF_asst_Announcement_Priority DEFAULT N'NORMAL',
+    StartDate DATETIME2 NOT NULL CONSTRAINT DF_asst_Announcement_StartDate DEFAULT GETDATE(),
+    EndDate DATETIME2 NULL,
+    IsPinned BIT NOT NULL CONSTRAINT DF_asst_Announcement_IsPinned DEFAULT 0,
+    TargetAudience NVARCHAR(50) NULL,
+    AttachmentPath NVARCHAR(500) NULL,
+    CreatedDate DATETIME2 NOT NULL CONSTRAINT DF_asst_Announcement_CreatedDate DEFAULT GETDATE()
+);
