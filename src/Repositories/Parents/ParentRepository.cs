@@ -713,6 +713,9 @@ namespace LanvoVik.Repositories.Parents
                 }
             }
 
+            // The term summary set before the holidays is not shown here
+            await reader.NextResultAsync();
+
             // Fifth result set - Holidays
             if (await reader.NextResultAsync())
             {
