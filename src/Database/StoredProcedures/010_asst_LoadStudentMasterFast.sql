@@ -1,8 +1,9 @@
 -- Keyset paging over the student master: the rows after @LastStudentId (all rows when NULL), at
 -- most @PageSize, in StudentId order. @Status filters on the student's status. The photo grid also
 -- sends @AcademicYear/@Term (students with a term row there) and @Class/@Stream/@Category (the
--- student's defaults); the other callers leave them out. No table links parents to students yet, so
--- ParentCount, PrimaryParentName and ParentsJson come back as 0, NULL and NULL.
+-- student's defaults); the other callers leave them out. ParentCount counts the student's parents
+-- (APPROVED links), PrimaryParentName names the primary one, and ParentsJson lists them as a JSON
+-- array (primary first; NULL when there are none).
 CREATE OR ALTER PROCEDURE dbo.asst_LoadStudentMasterFast
     @LastStudentId INT,
     @PageSize INT,
@@ -38,9 +39,20 @@ BEGIN
         m.LIN,
         m.PaymentCode,
         m.Status,
-        CAST(0 AS INT) AS ParentCount,
-        CAST(NULL AS NVARCHAR(200)) AS PrimaryParentName,
-        CAST(NULL AS NVARCHAR(MAX)) AS ParentsJson
+        (SELECT COUNT(*) FROM dbo.asst_ParentStudent ps
+         WHERE ps.StudentNumber = m.StudentNumber AND ps.Status = N'APPROVED') AS ParentCount,
+        (SELECT TOP (1) p.ParentName
+         FROM dbo.asst_ParentStudent ps
+         INNER JOIN dbo.asst_Parent p ON p.ParentId = ps.ParentId
+         WHERE ps.StudentNumber = m.StudentNumber AND ps.Status = N'APPROVED' AND ps.IsPrimary = 1
+         ORDER BY ps.ParentStudentId) AS PrimaryParentName,
+        (SELECT p.ParentId, p.ParentNumber, p.ParentName, ps.Relationship, p.PhoneNumber, p.Email,
+                ps.IsPrimary, ps.CanReceiveSMS, ps.CanReceiveEmail
+         FROM dbo.asst_ParentStudent ps
+         INNER JOIN dbo.asst_Parent p ON p.ParentId = ps.ParentId
+         WHERE ps.StudentNumber = m.StudentNumber AND ps.Status = N'APPROVED'
+         ORDER BY ps.IsPrimary DESC, ps.ParentStudentId
+         FOR JSON PATH) AS ParentsJson
     FROM dbo.asst_StudentMaster m
     WHERE (@LastStudentId IS NULL OR m.StudentId > @LastStudentId)
       AND (@Status IS NULL OR m.Status = @Status)
