@@ -37,7 +37,7 @@ public class AttendanceTests(ApiFixture api)
     }
 
     /// <summary>POST bulk-session: one session's marks (student number, status) for the class on a date.</summary>
-    private Task<JsonElement> Save(string year, string cls, string date, int session, params (string Number, string? Status)[] marks) =>
+    internal Task<JsonElement> Save(string year, string cls, string date, int session, params (string Number, string? Status)[] marks) =>
         Post("/api/Attendance/bulk-session", new
         {
             academicYear = year, term = "T1", className = cls, attendanceDate = date, sessionNo = session,
@@ -63,7 +63,7 @@ public class AttendanceTests(ApiFixture api)
             await Send(HttpMethod.Delete, $"/api/attendance/sessions/{Int(s, "sessionNo")}");
     }
 
-    private async Task<int> CreateSession(string name, TimeSpan start, TimeSpan end, bool active = true) =>
+    internal async Task<int> CreateSession(string name, TimeSpan start, TimeSpan end, bool active = true) =>
         Int(await Post("/api/attendance/sessions", new { sessionName = name, startTime = start.ToString(@"hh\:mm\:ss"), endTime = end.ToString(@"hh\:mm\:ss"), isActive = active }), "sessionNo");
 
     private async Task<int> AddDevice(string name)

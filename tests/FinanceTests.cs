@@ -27,14 +27,14 @@ public class FinanceTests(ApiFixture api)
 
     private async Task<JsonElement> Data(string url) => (await Call(HttpMethod.Get, url)).GetProperty("data");
 
-    private async Task<int> FeeType(string code, string name) =>
+    internal async Task<int> FeeType(string code, string name) =>
         (await Post($"{F}/fee-types", new { feeCode = code, feeName = name, isActive = true }))
             .GetProperty("data").GetProperty("feeTypeId").GetInt32();
 
     private static object StructureBody(string year, string term, string cls, int feeTypeId, decimal amount, string? section = null) =>
         new { academicYear = year, term, @class = cls, section, feeTypeId, amount };
 
-    private async Task<int> Structure(string year, string term, string cls, int feeTypeId, decimal amount, string? section = null) =>
+    internal async Task<int> Structure(string year, string term, string cls, int feeTypeId, decimal amount, string? section = null) =>
         (await Post($"{F}/fees/structure", StructureBody(year, term, cls, feeTypeId, amount, section)))
             .GetProperty("data").GetProperty("feeStructureId").GetInt32();
 
@@ -48,7 +48,7 @@ public class FinanceTests(ApiFixture api)
         });
     }
 
-    private Task Generate(string year, string term, string cls) =>
+    internal Task Generate(string year, string term, string cls) =>
         Post($"{F}/fees/generate", new { academicYear = year, term, @class = cls });
 
     private Task<JsonElement> Ledger(string year, string term, string cls, string query = "") =>
@@ -62,14 +62,14 @@ public class FinanceTests(ApiFixture api)
     private async Task<int> TermId(string year, string term, string cls, string number) =>
         Row(await Ledger(year, term, cls), number).GetProperty("studentTermId").GetInt32();
 
-    private async Task<int> Pay(int studentTermId, decimal amount, string? method = null, string? reference = null) =>
+    internal async Task<int> Pay(int studentTermId, decimal amount, string? method = null, string? reference = null) =>
         (await Post($"{F}/process-payment", new { studentTermId, amount, paymentMethod = method, referenceNumber = reference, receivedBy = "clerk" }))
             .GetProperty("data").GetProperty("transactionId").GetInt32();
 
     private Task Discount(int studentTermId, string number, string year, string cls, decimal amount, HttpStatusCode expected = HttpStatusCode.OK) =>
         Post($"{F}/student-fee-discount", new { studentTermId, studentNumber = number, academicYear = year, term = "T1", @class = cls, amount, reason = "Sibling" }, expected);
 
-    private static string[] Lines(JsonElement charges) =>
+    internal static string[] Lines(JsonElement charges) =>
         charges.EnumerateArray().Select(c => $"{c.GetProperty("feeName").GetString()}:{c.GetProperty("amount").GetDecimal():0}:{c.GetProperty("chargeSource").GetString()}").ToArray();
 
     // ---------------- F1-F11: one test per job ----------------

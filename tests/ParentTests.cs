@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http.Json;
 using System.Text.Json;
 
 namespace SchoolApi.Tests;
@@ -14,14 +13,8 @@ public class ParentTests(ApiFixture api)
 {
     private const string Password = "secret1";
 
-    private async Task<JsonElement> Call(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK)
-    {
-        using var request = new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) };
-        using var response = await api.Client.SendAsync(request);
-        var text = await response.Content.ReadAsStringAsync();
-        Assert.True(response.StatusCode == expected, $"{method} {url}: {(int)response.StatusCode} {text}");
-        return JsonDocument.Parse(text).RootElement.Clone();
-    }
+    private Task<JsonElement> Call(HttpMethod method, string url, object? body = null, HttpStatusCode expected = HttpStatusCode.OK) =>
+        api.Send(method, url, body, expected);
 
     private Task<JsonElement> Get(string url, HttpStatusCode expected = HttpStatusCode.OK) => Call(HttpMethod.Get, url, null, expected);
     private Task<JsonElement> Post(string url, object body, HttpStatusCode expected = HttpStatusCode.OK) => Call(HttpMethod.Post, url, body, expected);
@@ -33,12 +26,18 @@ public class ParentTests(ApiFixture api)
 
     private static string Message(JsonElement response) => Text(response, "message");
 
+    /// <summary>The row's properties as "value value ...": numbers without trailing zeros, "-" for a missing one.</summary>
+    private static string Show(JsonElement row, params string[] properties) => string.Join(" ", properties.Select(p =>
+        !row.TryGetProperty(p, out var v) ? "-" : v.ValueKind == JsonValueKind.Number ? v.GetDecimal().ToString("0.##") : v.ToString()));
+
     /// <summary>Imports the students and enrols them in class PC of the year's T1.</summary>
-    private async Task Students(string year, params string[] numbers)
+    private Task Students(string year, params string[] numbers) => StudentsIn(year, "PC", numbers);
+
+    private async Task StudentsIn(string year, string cls, params string[] numbers)
     {
         await Post("/api/Master/bulk-insert", numbers.Select(n => new { studentNumber = n, firstName = "Kid", lastName = n }));
         await Post("/api/Basic/add-students-to-term",
-            new { academicYear = year, term = "T1", students = numbers.Select(n => new { studentNumber = n, @class = "PC" }) });
+            new { academicYear = year, term = "T1", students = numbers.Select(n => new { studentNumber = n, @class = cls }) });
     }
 
     private async Task<int> CreateParent(string name, string studentNumber, bool isPrimary = false) =>
@@ -80,6 +79,19 @@ public class ParentTests(ApiFixture api)
             "relationshipStatus");
 
     private async Task<string> ParentStatus(int parentId) => Text((await Get($"/api/Parents/{parentId}")).GetProperty("data"), "status");
+
+    /// <summary>An ACTIVE online parent whose requests for the students the school approved.</summary>
+    private async Task<int> LinkedParent(string username, string phone, params string[] numbers)
+    {
+        var id = await ActiveOnlineParent(username, phone);
+        foreach (var number in numbers) await Put($"/api/Parents/online/student-request/{await Request(id, number)}/approve");
+        return id;
+    }
+
+    /// <summary>One of the portal's views of a student (attendance, assessment, finance, timetable) for the year's T1.</summary>
+    private Task<JsonElement> View(string view, int parentId, string studentNumber, string year, string query = "",
+        HttpStatusCode expected = HttpStatusCode.OK) =>
+        Get($"/api/ParentPortal/{view}/{parentId}/{studentNumber}?academicYear={year}&term=T1{query}", expected);
 
     private Task<JsonElement> Authorize(int parentId, string studentNumber, string year, string term = "T1",
         HttpStatusCode expected = HttpStatusCode.OK) =>
@@ -333,6 +345,44 @@ public class ParentTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task R10_dashboard_shows_the_parent_students_requests_term_holidays_and_announcements_on_both_routes()
+    {
+        await Students("2392", "PD-01", "PD-02");
+        var id = await LinkedParent("r10parent", "0796", "PD-01");
+        await Request(id, "PD-02");
+        await Post("/api/reports/term-setup/set-dates",
+            new { academicYear = "2392", term = "T1", termBegin = "2030-01-06", termEnd = "2030-04-05", nextTermBegin = "2030-05-04" });
+        foreach (var (name, date) in new[] { ("R10 Heroes", "2030-03-09"), ("R10 Later", "2030-06-09") })
+            await Post("/api/Attendance/holidays", new { academicYear = "2392", holidayName = name, holidayDate = date }, HttpStatusCode.Created);
+        await api.ExecuteSql("INSERT INTO dbo.asst_Announcement (Title, Message, IsPinned, TargetAudience, EndDate) VALUES " +
+            "(N'R10 Sports day', N'Friday', 1, N'PARENTS', NULL), (N'R10 Staff', N'Meeting', 0, N'STAFF', NULL), (N'R10 Past', N'Gone', 0, NULL, '2020-01-01')");
+
+        var portal = (await Get($"/api/ParentPortal/dashboard/{id}?academicYear=2392&term=T1")).GetProperty("data");
+        Assert.Equal(["Parent r10parent", "r10parent"], new[] { "parentName", "username" }.Select(p => Text(portal.GetProperty("parent"), p)));
+        Assert.Equal(["PD-01:PC:APPROVED"], portal.GetProperty("students").EnumerateArray().Select(s => $"{Text(s, "studentNumber")}:{Text(s, "class")}:{Text(s, "linkStatus")}"));
+        Assert.Equal(["PD-02:PENDING"], portal.GetProperty("pendingStudents").EnumerateArray().Select(s => $"{Text(s, "studentNumber")}:{Text(s, "linkStatus")}"));
+        Assert.Equal("2030-01-06T00:00:00", Text(portal.GetProperty("currentTerm"), "termBegin"));
+        Assert.Equal($"90 0 90 {(new DateTime(2030, 1, 6) - DateTime.Today).Days} 0 UPCOMING", Show(portal.GetProperty("termSummary"),
+            "totalDays", "daysElapsed", "daysRemaining", "daysUntilStart", "progressPercentage", "status"));
+        Assert.Equal(["R10 Heroes"], Values(portal.GetProperty("holidays"), "title"));
+        var announcements = Values(portal.GetProperty("announcements"), "title");
+        Assert.Contains("R10 Sports day", announcements);
+        Assert.DoesNotContain("R10 Staff", announcements);
+        Assert.DoesNotContain("R10 Past", announcements);
+
+        var office = (await Get($"/api/Parents/online/{id}/dashboard?academicYear=2392&term=T1")).GetProperty("data");
+        Assert.Equal(portal.GetProperty("currentTerm").GetProperty("termId").GetInt32(), office.GetProperty("currentTerm").GetProperty("termId").GetInt32());
+        Assert.Equal([id], office.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("parentId").GetInt32()));
+        Assert.Equal(["PD-02"], Values(office.GetProperty("pendingStudents"), "studentNumber"));
+        Assert.Equal(["R10 Heroes"], Values(office.GetProperty("holidays"), "title"));
+        Assert.Equal(announcements, Values(office.GetProperty("announcements"), "title"));
+
+        var pending = await Register("r10pending", "0796");
+        await Get($"/api/ParentPortal/dashboard/{pending}?academicYear=2392&term=T1", HttpStatusCode.BadRequest);
+        Assert.Equal("Parent account was not found.", Message(await Get($"/api/Parents/online/{pending}/dashboard", HttpStatusCode.BadRequest)));
+    }
+
+    [Fact]
     public async Task R11_access_check_returns_the_student_s_term_for_a_linked_parent()
     {
         await Students("2390", "PR11-01", "PR11-02");
@@ -348,6 +398,94 @@ public class ParentTests(ApiFixture api)
         var refused = await Authorize(id, "PR11-02", "2390", expected: HttpStatusCode.Unauthorized);
         Assert.Equal("You are not authorized to access this student.", Message(refused));
         await Authorize(id, "PR11-01", "2390", "T2", HttpStatusCode.Unauthorized);
+    }
+
+    [Fact]
+    public async Task R12_attendance_shows_the_student_s_own_session_marks_within_the_dates()
+    {
+        await Students("2393", "PT-01", "PT-02");
+        var id = await LinkedParent("r12parent", "0797", "PT-01");
+        var attendance = new AttendanceTests(api);
+        var session = await attendance.CreateSession("R12 Morning", new TimeSpan(8, 0, 0), new TimeSpan(12, 0, 0), active: false);
+        await attendance.Save("2393", "PC", "2030-02-04", session, ("PT-01", "Present"), ("PT-02", "Absent"));
+        await attendance.Save("2393", "PC", "2030-02-05", session, ("PT-01", "Late"), ("PT-02", "Present"));
+
+        static List<string> Marks(JsonElement rows) => rows.EnumerateArray().Select(r => Show(r, "attendanceDate", "dayOfWeek", "periodName", "startTime", "status")).ToList();
+        Assert.Equal(["2030-02-04T00:00:00 1 R12 Morning 08:00:00 Present", "2030-02-05T00:00:00 2 R12 Morning 08:00:00 Late"],
+            Marks((await View("attendance", id, "PT-01", "2393")).GetProperty("data")));
+        Assert.Equal(["2030-02-05T00:00:00 2 R12 Morning 08:00:00 Late"],
+            Marks((await View("attendance", id, "PT-01", "2393", "&startDate=2030-02-05&endDate=2030-02-05")).GetProperty("data")));
+        await View("attendance", id, "PT-02", "2393", expected: HttpStatusCode.Unauthorized);
+    }
+
+    [Fact]
+    public async Task R13_assessment_shows_the_student_s_report_card_results()
+    {
+        var assessment = new AssessmentTests(api);
+        var setup = await assessment.Build("2394", "T1", "PE", "PE13MTC");
+        var ids = await assessment.Enrol("2394", "T1", "PE", "PE-01", "PE-02");
+        await assessment.ConfigureClass("2394", "T1", "PE", ("PE13MTC", true, null));
+        var grades = new List<int>();
+        foreach (var (min, grade) in new[] { (0m, "F9"), (50m, "C5"), (80m, "D1") })
+            grades.Add((await Post("/api/GradeScale", new { minMark = min, maxMark = min + 19.99m, grade, remark = grade + " remark", isActive = true },
+                HttpStatusCode.Created)).GetProperty("data").GetProperty("gradeId").GetInt32());
+        try
+        {
+            int ann = ids["PE-01"], ben = ids["PE-02"];
+            await assessment.Marks((ann, setup.C["A1"], 3), (ann, setup.C["A2"], 2), (ann, setup.C["EOT"], 70), (ann, setup.C["EXAM"], 45),
+                (ben, setup.C["EXAM"], 20));
+            await Post("/api/ReportCache/refresh", new { academicYear = "2394", term = "T1", @class = "PE" });
+        }
+        finally
+        {
+            foreach (var grade in grades) await Delete($"/api/GradeScale/{grade}");
+        }
+        var id = await LinkedParent("r13parent", "0798", "PE-01");
+
+        var rows = (await View("assessment", id, "PE-01", "2394")).GetProperty("data");
+        Assert.Equal([$"{ids["PE-01"]} PE-01 PE13MTC PE13MTC subject 81.34 D1 D1 remark 1 72.67 C5 C5 remark 90 D1 COMPULSORY"], rows.EnumerateArray().Select(r =>
+            Show(r, "studentTermId", "studentNumber", "subjectCode", "subjectName", "totalScore", "grade", "remark", "points", "paper1Score", "paper1Grade",
+                "paper1Remark", "paper2Score", "paper2Grade", "subjectCategory")));
+        await View("assessment", id, "PE-02", "2394", expected: HttpStatusCode.Unauthorized);
+    }
+
+    [Fact]
+    public async Task R14_finance_shows_the_student_s_balance_charges_and_payments()
+    {
+        await Students("2395", "PF-01", "PF-02");
+        var finance = new FinanceTests(api);
+        await finance.Structure("2395", "T1", "PC", await finance.FeeType("R14-TUI", "Tuition"), 500);
+        await finance.Generate("2395", "T1", "PC");
+        var id = await LinkedParent("r14parent", "0799", "PF-01");
+        var termId = (await Authorize(id, "PF-01", "2395")).GetProperty("data").GetProperty("studentTermId").GetInt32();
+        var receipt = await finance.Pay(termId, 200, "Cash");
+
+        var data = (await View("finance", id, "PF-01", "2395")).GetProperty("data");
+        Assert.Equal("PF-01 Kid PF-01 PC 500 200 300 0 PARTIAL",
+            Show(data, "studentNumber", "studentName", "className", "totalExpected", "totalPaid", "outstandingBalance", "discountAmount", "paymentStatus"));
+        Assert.Equal(["Tuition:500:FEE_STRUCTURE"], FinanceTests.Lines(data.GetProperty("charges")));
+        Assert.Equal([$"{receipt} 200 Cash"], data.GetProperty("payments").EnumerateArray().Select(p => Show(p, "paymentId", "amount", "paymentMethod")));
+        await View("finance", id, "PF-02", "2395", expected: HttpStatusCode.Unauthorized);
+    }
+
+    [Fact]
+    public async Task R15_timetable_shows_the_lessons_of_the_student_s_class_in_the_term_s_week()
+    {
+        await StudentsIn("2396", "PG", "PG-01");
+        await StudentsIn("2396", "PH", "PH-01");
+        var timetable = new TimetableTests(api);
+        await timetable.Teacher(9901, "2396", ("MAT", "PG", null, 1), ("ENG", "PH", null, 1));
+        var periods = await timetable.Periods("2396");
+        var room = await timetable.Room("R15-R1");
+        await Post("/api/reports/term-setup/set-dates", new { academicYear = "2396", term = "T1", termBegin = "2031-03-03", termEnd = "2031-03-07", nextTermBegin = "2031-04-07" });
+        await timetable.SaveWeek(9901, "2031-03-03",
+            [TimetableTests.Lesson(99011, "2031-03-03", periods[0], room), TimetableTests.Lesson(99012, "2031-03-04", periods[1])]);
+        var id = await LinkedParent("r15parent", "0800", "PG-01", "PH-01");
+
+        async Task<List<string>> Lessons(string number) => (await View("timetable", id, number, "2396")).GetProperty("data").EnumerateArray()
+            .Select(l => Show(l, "class", "dayOfWeek", "periodNumber", "startTime", "subjectCode", "room", "lessonType")).ToList();
+        Assert.Equal(["PG 1 1 08:00:00 MAT Room R15-R1 SUBJECT"], await Lessons("PG-01"));
+        Assert.Equal(["PH 2 2 08:40:00 ENG - SUBJECT"], await Lessons("PH-01"));
     }
 
     // ---------------- Rules and error paths ----------------

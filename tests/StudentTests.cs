@@ -58,6 +58,7 @@ public class StudentTests(ApiFixture api)
     {
         Assert.Equal(3, await Import("insert", Student("S1-01", "Ann", "Fastlist", "S1A"), Student("S1-02", "Ben", "Fastlist"),
             Student("S1-03", "Cat", "Fastlist", status: "Inactive")));
+        await api.Send(HttpMethod.Post, "/api/Parents", new { parentName = "S1 Mother", studentNumber = "S1-01", relationship = "Mother", isPrimary = true });
 
         var first = await api.GetJson<JsonElement>("/api/Master/fast?search=fastlist&pageSize=2");
         Assert.Equal(["S1-01", "S1-02"], Numbers(first));
@@ -66,7 +67,11 @@ public class StudentTests(ApiFixture api)
         Assert.Equal("Ann", Text(ann, "firstName"));
         Assert.Equal("S1A", Text(ann, "defaultClass"));
         Assert.Equal("Active", Text(ann, "status"));
-        Assert.Equal(0, ann.GetProperty("parentCount").GetInt32());
+        Assert.Equal("1 S1 Mother", $"{ann.GetProperty("parentCount").GetInt32()} {Text(ann, "primaryParentName")}");
+        var parent = JsonDocument.Parse(Text(ann, "parentsJson")).RootElement.EnumerateArray().Single();
+        Assert.Equal("S1 Mother Mother True", $"{Text(parent, "ParentName")} {Text(parent, "Relationship")} {parent.GetProperty("IsPrimary").GetBoolean()}");
+        Assert.Equal(0, first[1].GetProperty("parentCount").GetInt32());
+        Assert.False(first[1].TryGetProperty("parentsJson", out _));
 
         var next = await api.GetJson<JsonElement>($"/api/Master/fast?search=Fastlist&pageSize=2&lastStudentId={first[1].GetProperty("studentId").GetInt32()}");
         Assert.Equal(["S1-03"], Numbers(next));

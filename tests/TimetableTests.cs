@@ -24,7 +24,7 @@ public class TimetableTests(ApiFixture api)
     /// A teacher of a year's term "T1": staff member and termly record both with <paramref name="id"/>;
     /// allocation i (from 1) of it gets id*10+i.
     /// </summary>
-    private async Task Teacher(int id, string year, params (string Subject, string Class, string? Stream, int Periods)[] allocations)
+    internal async Task Teacher(int id, string year, params (string Subject, string Class, string? Stream, int Periods)[] allocations)
     {
         await api.ExecuteSql("""
             SET IDENTITY_INSERT dbo.sft_StaffMaster ON;
@@ -45,7 +45,7 @@ public class TimetableTests(ApiFixture api)
     }
 
     /// <summary>Saves the year's settings with periods 1 (08:00-08:40) and 2 (08:40-09:20); returns their ids.</summary>
-    private async Task<int[]> Periods(string year)
+    internal async Task<int[]> Periods(string year)
     {
         var saved = await Call(HttpMethod.Put, "settings", new
         {
@@ -59,12 +59,12 @@ public class TimetableTests(ApiFixture api)
         return saved.GetProperty("periods").EnumerateArray().Select(p => Int(p, "periodId")).ToArray();
     }
 
-    private async Task<int> Room(string code) => Int(await Call(HttpMethod.Post, "rooms", new { roomCode = code, roomName = "Room " + code }), "roomId");
+    internal async Task<int> Room(string code) => Int(await Call(HttpMethod.Post, "rooms", new { roomCode = code, roomName = "Room " + code }), "roomId");
 
-    private static object Lesson(int allocation, string date, int period, int? room = null, int? lessonId = null) =>
+    internal static object Lesson(int allocation, string date, int period, int? room = null, int? lessonId = null) =>
         new { lessonId, staffAllocationId = allocation, lessonDate = date, periodId = period, roomId = room, isLocked = false, remarks = (string?)null };
 
-    private Task<JsonElement> SaveWeek(int teacher, string week, object[] lessons, string? version = null, bool validateOnly = false,
+    internal Task<JsonElement> SaveWeek(int teacher, string week, object[] lessons, string? version = null, bool validateOnly = false,
         HttpStatusCode expected = HttpStatusCode.OK) =>
         Call(validateOnly ? HttpMethod.Post : HttpMethod.Put, validateOnly ? "validate" : "teacher-week",
             new { staffTermlyId = teacher, weekStart = week, lessons, expectedVersion = version }, expected);
