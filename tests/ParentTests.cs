@@ -27,7 +27,7 @@ public class ParentTests(ApiFixture api)
     private static string Message(JsonElement response) => Text(response, "message");
 
     /// <summary>The row's properties as "value value ...": numbers without trailing zeros, "-" for a missing one.</summary>
-    private static string Show(JsonElement row, params string[] properties) => string.Join(" ", properties.Select(p =>
+    internal static string Show(JsonElement row, params string[] properties) => string.Join(" ", properties.Select(p =>
         !row.TryGetProperty(p, out var v) ? "-" : v.ValueKind == JsonValueKind.Number ? v.GetDecimal().ToString("0.##") : v.ToString()));
 
     /// <summary>Imports the students and enrols them in class PC of the year's T1.</summary>

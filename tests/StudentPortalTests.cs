@@ -10,8 +10,8 @@ using Microsoft.IdentityModel.Tokens;
 namespace SchoolApi.Tests;
 
 /// <summary>
-/// Student portal jobs M7, M8 and M10: login with a JWT, own profile and password change, and an
-/// administrator provisioning a student's login. No code of the program issues an Admin token, so
+/// Student portal jobs M7-M10: login with a JWT, own profile and password change, own attendance,
+/// assessment and timetable, and an administrator provisioning a student's login. No code of the program issues an Admin token, so
 /// these tests sign one with the Jwt settings the program validates, as an outside sign-in would.
 /// Each test uses its own student numbers, academic years and classes.
 /// </summary>
@@ -72,9 +72,13 @@ public class StudentPortalTests(ApiFixture api)
 
     private static string Text(JsonElement element, string property) => element.GetProperty(property).GetString()!;
 
+    /// <summary>The student's own rows of a view (attendance, assessment, timetable), each as ParentTests.Show gives it.</summary>
+    private async Task<List<string>> Mine(string view, string token, params string[] properties) =>
+        (await Send(HttpMethod.Get, $"{Portal}/{view}", null, token)).EnumerateArray().Select(r => ParentTests.Show(r, properties)).ToList();
+
     private static bool MustChange(JsonElement login) => login.GetProperty("data").GetProperty("mustChangePassword").GetBoolean();
 
-    // ---------------- M7, M8, M10: one test per job ----------------
+    // ---------------- M7-M10: one test per job ----------------
 
     [Fact]
     public async Task M10_admin_provisions_a_student_login()
@@ -128,6 +132,42 @@ public class StudentPortalTests(ApiFixture api)
         Assert.False(MustChange(await Login("SP8-01", "dan-new-pass")));
         await Login("SP8-01", "dan-pass", HttpStatusCode.Unauthorized);
         Assert.True(MustChange(await Login("SP8-02", "eva-pass")));
+    }
+
+    [Fact]
+    public async Task M9_each_student_reads_own_attendance_assessment_and_timetable()
+    {
+        await AddStudents("2068", "T1", ("SP9-01", "Jo", "Own", "P9A"), ("SP9-02", "Kim", "Own", "P9B"));
+        var students = new[] { ("SP9-01", "jo-pass", "P9A", "SP9MTC", "Present", 45m), ("SP9-02", "kim-pass", "P9B", "SP9ENG", "Absent", 20m) };
+        var attendance = new AttendanceTests(api);
+        var session = await attendance.CreateSession("M9 Morning", new TimeSpan(7, 30, 0), new TimeSpan(12, 0, 0), active: false);
+        var assessment = new AssessmentTests(api);
+        var tokens = new List<string>();
+        foreach (var (number, password, cls, subject, status, exam) in students)
+        {
+            await Provision(number, password);
+            var login = (await Login(number, password)).GetProperty("data");
+            tokens.Add(Text(login, "token"));
+            await attendance.Save("2068", cls, "2031-03-03", session, (number, status));
+            var setup = await assessment.Build("2068", "T1", cls, subject);
+            await assessment.ConfigureClass("2068", "T1", cls, (subject, true, null));
+            await assessment.Marks((login.GetProperty("profile").GetProperty("studentTermId").GetInt32(), setup.C["EXAM"], exam));
+            await Send(HttpMethod.Post, "/api/ReportCache/refresh", new { academicYear = "2068", term = "T1", @class = cls }, null);
+        }
+        var timetable = new TimetableTests(api);
+        await timetable.Teacher(9951, "2068", ("SP9MTC", "P9A", null, 1), ("SP9ENG", "P9B", null, 1));
+        var periods = await timetable.Periods("2068");
+        await Send(HttpMethod.Post, "/api/reports/term-setup/set-dates",
+            new { academicYear = "2068", term = "T1", termBegin = "2031-03-03", termEnd = "2031-03-07", nextTermBegin = "2031-04-07" }, null);
+        await timetable.SaveWeek(9951, "2031-03-03",
+            [TimetableTests.Lesson(99511, "2031-03-03", periods[0]), TimetableTests.Lesson(99512, "2031-03-04", periods[1])]);
+
+        Assert.Equal(["2031-03-03T00:00:00 M9 Morning 07:30:00 Present"], await Mine("attendance", tokens[0], "attendanceDate", "periodName", "startTime", "status"));
+        Assert.Equal(["2031-03-03T00:00:00 M9 Morning 07:30:00 Absent"], await Mine("attendance", tokens[1], "attendanceDate", "periodName", "startTime", "status"));
+        Assert.Equal(["SP9-01 SP9MTC 90 - 90"], await Mine("assessment", tokens[0], "studentNumber", "subjectCode", "totalScore", "paper1Score", "paper2Score"));
+        Assert.Equal(["SP9-02 SP9ENG 40 - 40"], await Mine("assessment", tokens[1], "studentNumber", "subjectCode", "totalScore", "paper1Score", "paper2Score"));
+        Assert.Equal(["P9A 1 1 SP9MTC"], await Mine("timetable", tokens[0], "class", "dayOfWeek", "periodNumber", "subjectCode"));
+        Assert.Equal(["P9B 2 2 SP9ENG"], await Mine("timetable", tokens[1], "class", "dayOfWeek", "periodNumber", "subjectCode"));
     }
 
     // ---------------- Rules and error paths ----------------
@@ -204,6 +244,7 @@ public class StudentPortalTests(ApiFixture api)
         Assert.Equal("T1/PTA/True", await Placement());
         await Exclude("T1", "PTA");
         Assert.Equal("//False", await Placement());
+        await Send(HttpMethod.Get, $"{Portal}/assessment", null, ivy, HttpStatusCode.NotFound);
         Assert.Equal("Ivy Terms", Text((await Login("SPT-01", "ivy-pass")).GetProperty("data").GetProperty("profile"), "studentName"));
     }
 }
