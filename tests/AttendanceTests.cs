@@ -134,6 +134,7 @@ public class AttendanceTests(ApiFixture api)
         var current = await Get("/api/attendance/sessions/current");
         Assert.Equal(now, Int(current, "sessionNo"));
         Assert.Equal("AT3 now", Text(current, "sessionName"));
+        Assert.True(current.GetProperty("isActive").GetBoolean());
         var server = await Get("/api/Attendance/server-session");
         Assert.Equal(now, Int(server, "currentSessionNo"));
         Assert.Equal("AT3 now", Text(server, "currentSessionName"));
@@ -152,6 +153,7 @@ public class AttendanceTests(ApiFixture api)
         await Send(HttpMethod.Put, "/api/attendance/sessions/999999", new { sessionName = "AT4 None" }, HttpStatusCode.NotFound);
 
         await Send(HttpMethod.Delete, $"/api/attendance/sessions/{no}");
+        await Send(HttpMethod.Delete, "/api/attendance/sessions/999999", null, HttpStatusCode.NotFound);
         var listed = (await Get("/api/attendance/sessions")).EnumerateArray().Single(s => Int(s, "sessionNo") == no);
         Assert.Equal("AT4 Early|06:45:00|False", Row(listed, "sessionName", "startTime", "isActive"));
     }
@@ -331,8 +333,12 @@ public class AttendanceTests(ApiFixture api)
         });
         Assert.Equal(2, Int(bulk.GetProperty("data"), "receivedRows"));
 
+        var logs = await Data("/api/AttendanceAuto/logs?fromDate=2030-06-03&toDate=2030-06-03");
         Assert.Equal(["AT12 Door|1201||2030-06-03T07:45:00|1|0|Biometric|False", "AT12 Door||C1202|2030-06-03T23:59:00|||RFID|False"],
-            Rows(await Data("/api/AttendanceAuto/logs?fromDate=2030-06-03&toDate=2030-06-03"), "deviceName", "deviceUserId", "rfiduid", "scanDateTime", "verifyMode", "inOutMode", "attendanceSource", "isProcessed"));
+            Rows(logs, "deviceName", "deviceUserId", "rfiduid", "scanDateTime", "verifyMode", "inOutMode", "attendanceSource", "isProcessed"));
+        // unset columns are null (left out of the JSON, not ""), so an unlinked punch has no student number
+        Assert.Equal(["deviceUserId", "rfiduid"],
+            logs.EnumerateArray().SelectMany(r => new[] { "deviceUserId", "rfiduid", "studentNumber" }.Where(p => r.TryGetProperty(p, out _))).ToList());
         Assert.Equal(3, (await Data("/api/AttendanceAuto/logs?fromDate=2030-06-03T15:00:00&toDate=2030-06-04")).GetArrayLength());
 
         Assert.Equal("DeviceId is required.", Text(await Post("/api/AttendanceAuto/logs", new { deviceId = 0, machineNo = 3, scanDateTime = "2030-06-03T09:00:00" }, HttpStatusCode.BadRequest), "message"));

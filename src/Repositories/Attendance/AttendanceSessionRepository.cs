@@ -127,10 +127,8 @@ namespace LanvoVik.Repositories.Attendance
             await conn.OpenAsync();
             try
             {
-                await cmd.ExecuteNonQueryAsync();
-                // True only means the procedure ran without error. It does not say whether a row
-                // was changed.
-                return true;
+                // True only when a row was changed: the procedure reports its UPDATE's row count.
+                return await cmd.ExecuteNonQueryAsync() > 0;
             }
             catch (SqlException ex)
             {
@@ -156,7 +154,7 @@ namespace LanvoVik.Repositories.Attendance
                 return null;
 
             // Unlike the other reads, NULL SessionNo becomes 0 and NULL times become TimeSpan.Zero
-            // rather than null, and IsActive is never read, so it keeps the DTO's default.
+            // rather than null.
             return new AttendanceSessionDTO
             {
                 SessionNo = reader.IsDBNull(reader.GetOrdinal("SessionNo"))
@@ -168,7 +166,8 @@ namespace LanvoVik.Repositories.Attendance
                     : reader.GetTimeSpan(reader.GetOrdinal("StartTime")),
                 EndTime = reader.IsDBNull(reader.GetOrdinal("EndTime"))
                     ? TimeSpan.Zero
-                    : reader.GetTimeSpan(reader.GetOrdinal("EndTime"))
+                    : reader.GetTimeSpan(reader.GetOrdinal("EndTime")),
+                IsActive = (bool)reader["IsActive"]
             };
         }
     }
