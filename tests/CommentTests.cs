@@ -90,6 +90,7 @@ public class CommentTests(ApiFixture api)
         var second = await Descriptor(2201, "T2", "C1B", "Academic");
         Assert.Equal([first], (await Data("/api/Comment?academicYear=2201&term=T1")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()));
         Assert.Equal([second], (await Data("/api/Comment?academicYear=2201&term=T2&commentType=academic")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()));
+        Assert.Equal([first, second], (await Data("/api/Comment?academicYear=2201")).EnumerateArray().Select(d => d.GetProperty("commentDescriptorId").GetInt32()).Order());
 
         await Send(HttpMethod.Put, $"/api/Comment/{second}", new { commentDescriptorId = second, academicYear = 2201, term = "T3", @class = "C1C", commentType = "Academic", isActive = true });
         var edited = await Data($"/api/Comment/{second}");

@@ -21,7 +21,7 @@ namespace LanvoVik.Controllers
 
         [HttpGet]
         public async Task<IActionResult> GetCommentDescriptors([FromQuery] int? academicYear, 
-            [FromQuery] string term, [FromQuery] string? @class, [FromQuery] string? commentType)
+            [FromQuery] string? term, [FromQuery] string? @class, [FromQuery] string? commentType)
         {
             try
             {
