@@ -28,9 +28,9 @@ namespace LanvoVik.Repositories.Admin
             
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetDepartments";
@@ -74,9 +74,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetDepartmentById";
@@ -114,9 +114,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_SaveDepartment";
@@ -150,9 +150,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         // The same procedure handles both create and update. Here the id goes in
@@ -182,9 +182,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_DeleteDepartment";
@@ -210,9 +210,9 @@ namespace LanvoVik.Repositories.Admin
             
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetRoles";
@@ -257,9 +257,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetRoleById";
@@ -299,9 +299,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_SaveRole";
@@ -334,9 +334,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_SaveRole";
@@ -363,9 +363,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_DeleteRole";
@@ -391,8 +391,8 @@ namespace LanvoVik.Repositories.Admin
             
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                await _context.Database.OpenConnectionAsync();
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_GetGradeDescriptors";
                 command.CommandType = System.Data.CommandType.StoredProcedure;
@@ -467,8 +467,8 @@ namespace LanvoVik.Repositories.Admin
             
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                await _context.Database.OpenConnectionAsync();
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_GetDescriptorById";
                 command.CommandType = System.Data.CommandType.StoredProcedure;
@@ -531,8 +531,8 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                await _context.Database.OpenConnectionAsync();
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_DeleteDescriptor";
                 command.CommandType = System.Data.CommandType.StoredProcedure;
@@ -560,8 +560,8 @@ namespace LanvoVik.Repositories.Admin
             
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                await _context.Database.OpenConnectionAsync();
                 using var command = connection.CreateCommand();
                 // Columns are read by position, so the table's first six columns must be, in this
                 // order: id, descriptor id, min, max, text and active flag. MinMark, MaxMark and
@@ -601,8 +601,8 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                await _context.Database.OpenConnectionAsync();
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_DeleteRemark";
                 command.CommandType = System.Data.CommandType.StoredProcedure;
@@ -626,9 +626,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_InsertDescriptor";
@@ -659,9 +659,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_UpdateDescriptor";
@@ -693,9 +693,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_InsertRemark";
@@ -722,9 +722,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_UpdateRemark";
@@ -754,9 +754,9 @@ namespace LanvoVik.Repositories.Admin
             var results = new List<AdminGradeScaleDTO>();
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetGradeScales";
@@ -781,8 +781,8 @@ namespace LanvoVik.Repositories.Admin
                         var param3 = command.CreateParameter();
                         param3.ParameterName = "@Grade";
                         param3.DbType = DbType.String;
-                        // Size 1 means only one character of the grade filter is sent.
-                        param3.Size = 1;
+                        // Size 10 matches the grade column, so a grade such as A+ is sent whole.
+                        param3.Size = 10;
                         param3.Value = !string.IsNullOrWhiteSpace(filter?.Grade) ? filter.Grade : DBNull.Value;
                         command.Parameters.Add(param3);
 
@@ -815,9 +815,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetGradeScaleById";
@@ -859,9 +859,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_InsertGradeScale";
@@ -897,9 +897,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_UpdateGradeScale";
@@ -928,9 +928,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_DeleteGradeScale";
@@ -964,9 +964,9 @@ namespace LanvoVik.Repositories.Admin
 
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetFilterOptions";
@@ -1023,9 +1023,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_InsertRemark";
@@ -1067,14 +1067,14 @@ namespace LanvoVik.Repositories.Admin
         }
 
         /// <summary>
-        /// The unsized overload passes the value as given, with no null-to-DBNull step.
+        /// The unsized overload sends a null value as DBNull, as the sized one does.
         /// </summary>
         private void AddParameter(DbCommand command, string name, DbType type, object value)
         {
             var parameter = command.CreateParameter();
             parameter.ParameterName = name;
             parameter.DbType = type;
-            parameter.Value = value;
+            parameter.Value = value ?? DBNull.Value;
             command.Parameters.Add(parameter);
         }
 
@@ -1100,9 +1100,9 @@ namespace LanvoVik.Repositories.Admin
             
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetSubjects";
@@ -1138,9 +1138,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetSubjectById";
@@ -1182,9 +1182,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_SaveSubject";
@@ -1194,7 +1194,7 @@ namespace LanvoVik.Repositories.Admin
                         var outputParam = command.CreateParameter();
                         outputParam.ParameterName = "@SubjectId";
                         outputParam.DbType = DbType.Int32;
-                        outputParam.Direction = ParameterDirection.Output;
+                        outputParam.Direction = ParameterDirection.InputOutput;
                         // The incoming id is placed on the output parameter, and whatever the
                         // procedure writes back replaces it after the call.
                         outputParam.Value = dto.SubjectId;
@@ -1238,9 +1238,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_DeleteSubject";
@@ -1270,9 +1270,9 @@ namespace LanvoVik.Repositories.Admin
 
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetHolidays";
@@ -1323,9 +1323,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetHolidayById";
@@ -1366,9 +1366,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_SaveHoliday";
@@ -1409,9 +1409,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_SaveHoliday";
@@ -1442,9 +1442,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_DeleteHoliday";
@@ -1471,9 +1471,9 @@ namespace LanvoVik.Repositories.Admin
 
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "usp_GetHolidayTypes";
@@ -1504,9 +1504,9 @@ namespace LanvoVik.Repositories.Admin
             var comments = new List<AdminCommentDTO>();
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetComments";
@@ -1568,9 +1568,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetCommentById";
@@ -1615,9 +1615,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_SaveComment";
@@ -1627,7 +1627,7 @@ namespace LanvoVik.Repositories.Admin
                         var outputParam = command.CreateParameter();
                         outputParam.ParameterName = "@CommentId";
                         outputParam.DbType = DbType.Int32;
-                        outputParam.Direction = ParameterDirection.Output;
+                        outputParam.Direction = ParameterDirection.InputOutput;
                         outputParam.Value = comment.CommentId;
                         command.Parameters.Add(outputParam);
 
@@ -1670,9 +1670,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_DeleteComment";
@@ -1699,9 +1699,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_SaveCommentsBatch";
@@ -1748,9 +1748,9 @@ namespace LanvoVik.Repositories.Admin
             var terms = new List<AdminTermSettingsDTO>();
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetTerms";
@@ -1842,9 +1842,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_GetTermById";
@@ -1915,9 +1915,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_SaveTerm";
@@ -1971,9 +1971,9 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                var connection = _context.Database.GetDbConnection();
                 {
-                    await connection.OpenAsync();
+                    await _context.Database.OpenConnectionAsync();
                     using (var command = connection.CreateCommand())
                     {
                         command.CommandText = "asstsp_DeleteTerm";
