@@ -26,7 +26,7 @@ namespace LanvoVik.Repositories.Admin
 
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -101,7 +101,7 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -310,7 +310,7 @@ namespace LanvoVik.Repositories.Admin
                 // method.
                 string passwordHash = BCrypt.Net.BCrypt.HashPassword(dto.Password);
 
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -390,7 +390,7 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -433,7 +433,7 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -463,7 +463,7 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -499,7 +499,7 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -575,7 +575,7 @@ namespace LanvoVik.Repositories.Admin
         {
             try
             {
-                using (var connection = _context.Database.GetDbConnection())
+                using (var connection = new SqlConnection(_context.Database.GetConnectionString()))
                 {
                     await connection.OpenAsync();
 
@@ -611,15 +611,15 @@ namespace LanvoVik.Repositories.Admin
         }
 
         /// <summary>
-        /// Adds an input parameter with no size. The value is set exactly as passed, with no DBNull
-        /// substitution.
+        /// Adds an input parameter with no size. A null value is sent as DBNull so the procedure
+        /// receives SQL NULL.
         /// </summary>
         private void AddParameter(System.Data.Common.DbCommand command, string name, DbType type, object? value)
         {
             var param = command.CreateParameter();
             param.ParameterName = name;
             param.DbType = type;
-            param.Value = value;
+            param.Value = value ?? DBNull.Value;
             command.Parameters.Add(param);
         }
     }
