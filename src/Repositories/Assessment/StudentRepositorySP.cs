@@ -81,13 +81,13 @@ namespace LanvoVik.Repositories.Assessment
         public async Task<StudentDTO> GetStudentByNumberAsync(string studentNumber)
         {
             // Reuses the paged list procedure with the student number as the search text and no
-            // paging parameters. The first matching row is returned, so a search that matches more
-            // than one student still yields one, and no match yields null.
+            // paging parameters. Only a row whose student number equals the requested one is
+            // returned, and no such row yields null.
             var result = await this.ExecuteStoredProcedureQueryAsync<StudentDTO>("asst_LoadStudentMaster", 
                 new SqlParameter("@Search", studentNumber), 
                 new SqlParameter("@Status", DBNull.Value)
             );
-            return result.FirstOrDefault();
+            return result.FirstOrDefault(s => string.Equals(s.StudentNumber, studentNumber, StringComparison.OrdinalIgnoreCase));
         }
 
         public async Task<bool> DeleteStudentAsync(string studentNumber)
