@@ -53,7 +53,7 @@ public class FinanceRepositorySP : IFinanceRepository
             Items = items,
             PageNo = pageNo,
             PageSize = pageSize,
-            TotalCount = items.Count
+            TotalCount = (await GetAllFeeStructuresAsync()).Count()
         };
     }
 
