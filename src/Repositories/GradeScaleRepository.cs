@@ -32,8 +32,8 @@ namespace LanvoVik.Repositories
 
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_GetGradeDescriptors";
@@ -58,9 +58,8 @@ namespace LanvoVik.Repositories
                 var gradeParam = command.CreateParameter();
                 gradeParam.ParameterName = "@Grade";
                 gradeParam.DbType = DbType.String;
-                // At size 1 only a single character of the grade is sent for this filter, while
-                // insert and update allow five.
-                gradeParam.Size = 1;
+                // The grade is sent with size 5 for this filter, as insert and update allow five.
+                gradeParam.Size = 5;
                 gradeParam.Value = filter?.Grade ?? (object)DBNull.Value;
                 command.Parameters.Add(gradeParam);
 
@@ -147,8 +146,8 @@ namespace LanvoVik.Repositories
 
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_GetDescriptorById";
@@ -217,14 +216,14 @@ namespace LanvoVik.Repositories
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_InsertDescriptor";
                 command.CommandType = CommandType.StoredProcedure;
 
-                // Grade is sent with size 5 here but with size 1 in the list filter.
+                // Grade is sent with size 5 here, as in the list filter.
                 AddParameter(command, "@Grade", DbType.String, 5, descriptor.Grade);
                 AddParameter(command, "@DescriptorName", DbType.String, 50, descriptor.DescriptorName);
                 AddParameter(command, "@GradeLevel", DbType.String, 50, descriptor.GradeLevel);
@@ -251,8 +250,8 @@ namespace LanvoVik.Repositories
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_UpdateDescriptor";
@@ -283,8 +282,8 @@ namespace LanvoVik.Repositories
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_DeleteDescriptor";
@@ -315,8 +314,8 @@ namespace LanvoVik.Repositories
 
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 // The reader below reads columns by position 0 to 5, so the table's column order
@@ -360,8 +359,8 @@ namespace LanvoVik.Repositories
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_InsertRemark";
@@ -386,8 +385,8 @@ namespace LanvoVik.Repositories
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_UpdateRemark";
@@ -414,8 +413,8 @@ namespace LanvoVik.Repositories
         {
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_DeleteRemark";
@@ -451,8 +450,8 @@ namespace LanvoVik.Repositories
 
             try
             {
-                using var connection = _context.Database.GetDbConnection();
-                await connection.OpenAsync();
+                var connection = _context.Database.GetDbConnection();
+                if (connection.State != ConnectionState.Open) await connection.OpenAsync();
 
                 using var command = connection.CreateCommand();
                 command.CommandText = "asstsp_GetFilterOptions";
