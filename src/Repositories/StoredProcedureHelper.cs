@@ -1,5 +1,6 @@
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using LanvoVik.Data;
 using System.Data;
 
@@ -37,12 +38,12 @@ namespace LanvoVik.Repositories
             var procedureCall = BuildStoredProcedureCall(storedProcedureName, parameters);
             var sqlParameters = BuildPositionalSqlParameters(parameters);
 
-            // FirstOrDefaultAsync returns null when the procedure returns no rows.
+            // FirstOrDefault returns null when the procedure returns no rows.
             var result = await context.Set<T>()
                 .FromSqlRaw(procedureCall, sqlParameters)
-                .FirstOrDefaultAsync();
+                .ToListAsync();
 
-            return result;
+            return result.FirstOrDefault();
         }
 
         // ============================================================
@@ -71,26 +72,35 @@ namespace LanvoVik.Repositories
             params (string name, object value, ParameterDirection direction)[] parameters)
         {
             var connection = context.Database.GetDbConnection();
-            // OpenAsync is called unconditionally and the connection is always closed in finally.
-            // This throws if the context's connection is already open, and closes it under any
-            // other user of the same context.
-            await connection.OpenAsync();
+            // The connection is opened and closed here only if it was not already open, so a
+            // connection the context is using stays open.
+            var openedHere = connection.State != ConnectionState.Open;
+            if (openedHere)
+            {
+                await connection.OpenAsync();
+            }
 
             try
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = storedProcedureName;
                 command.CommandType = CommandType.StoredProcedure;
+                command.Transaction = context.Database.CurrentTransaction?.GetDbTransaction();
 
                 var paramList = new List<System.Data.Common.DbParameter>();
                 foreach (var (name, value, direction) in parameters)
                 {
                     var param = command.CreateParameter();
                     param.ParameterName = name;
-                    // A null value is sent as DBNull. Output parameters are created without a type
-                    // or size, so the provider infers them from the initial value.
+                    // A null value is sent as DBNull. Output parameters are created without a type,
+                    // so the provider infers it from the initial value; string or null outputs get
+                    // the maximum size.
                     param.Value = value ?? DBNull.Value;
                     param.Direction = direction;
+                    if (direction != ParameterDirection.Input && (value == null || value is string))
+                    {
+                        param.Size = -1;
+                    }
                     command.Parameters.Add(param);
                     paramList.Add(param);
                 }
@@ -111,7 +121,10 @@ namespace LanvoVik.Repositories
             }
             finally
             {
-                await connection.CloseAsync();
+                if (openedHere)
+                {
+                    await connection.CloseAsync();
+                }
             }
         }
 
