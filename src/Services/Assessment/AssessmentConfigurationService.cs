@@ -191,8 +191,8 @@ public class AssessmentConfigurationService : IAssessmentConfigurationService
     }
 
     /// <summary>
-    /// Checks only that the copy target is fully named; unlike saving a configuration, the target
-    /// fields are not trimmed or upper-cased before reaching the repository.
+    /// Checks that the copy target is fully named; as when saving a configuration, the target
+    /// fields are trimmed and upper-cased before reaching the repository.
     /// </summary>
     public Task<AssessmentConfigurationDTO> CopyAsync(
     AssessmentConfigurationCopyDTO dto,
@@ -221,6 +221,10 @@ public class AssessmentConfigurationService : IAssessmentConfigurationService
         throw new ArgumentException(
             "Target class is required.");
     }
+
+    dto.TargetAcademicYear = dto.TargetAcademicYear.Trim().ToUpperInvariant();
+    dto.TargetTerm = dto.TargetTerm.Trim().ToUpperInvariant();
+    dto.TargetClassName = dto.TargetClassName.Trim().ToUpperInvariant();
 
     return _repository.CopyAsync(
         dto,
