@@ -47,11 +47,11 @@ namespace LanvoVik.Services
                 // catch below.
                 var result = await checkInitCommand.ExecuteScalarAsync();
 
-                // Once Initialized is set, this returns before UpgradeDatabaseAsync, so upgrades
-                // only run in the same call that first marks the database initialized.
+                // Once Initialized is set, the scripts are skipped but pending upgrades still run.
                 if (result != null && Convert.ToBoolean(result))
                 {
                     _logger.LogInformation("Database already initialized. Skipping scripts.");
+                    await UpgradeDatabaseAsync(connection);
                     return;
                 }
 
@@ -63,8 +63,8 @@ namespace LanvoVik.Services
                     @"UPDATE SystemInfo SET Initialized = 1, LastUpdated = GETDATE() WHERE Id = 1",
                     connection);
 
-                // Runs even if some scripts failed, because RunStoredProceduresScriptsAsync and
-                // ExecuteSqlFileAsync log their errors rather than throwing.
+                // Runs only when every script succeeded, because RunStoredProceduresScriptsAsync and
+                // ExecuteSqlFileAsync log and rethrow their errors.
                 await updateCommand.ExecuteNonQueryAsync();
 
                 _logger.LogInformation("Database initialization completed successfully.");
@@ -121,6 +121,7 @@ namespace LanvoVik.Services
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error running stored procedures scripts.");
+                throw;
             }
         }
 
@@ -186,6 +187,7 @@ namespace LanvoVik.Services
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error executing SQL file {File}", filePath);
+                throw;
             }
         }
 
