@@ -17,6 +17,7 @@ public class FeatureFlagService : IFeatureFlagService
     /// IsEnabled value.
     /// </summary>
     private static readonly Dictionary<string, bool> _memoryCache = new();
+    private static readonly object _cacheLock = new();
     private static DateTime _lastRefresh = DateTime.MinValue;
     private static readonly TimeSpan CacheDuration = TimeSpan.FromMinutes(5);
 
@@ -31,7 +32,11 @@ public class FeatureFlagService : IFeatureFlagService
         // A key cached as disabled returns false without checking the database or the 5-minute
         // refresh. A key that is cached as enabled, or not cached at all, goes on to the full
         // database check.
-        if (_memoryCache.TryGetValue(featureKey, out var cached) && !cached)
+        bool isCached;
+        bool cached;
+        lock (_cacheLock)
+            isCached = _memoryCache.TryGetValue(featureKey, out cached);
+        if (isCached && !cached)
             return false;
 
         // The refresh runs at most once per 5 minutes, counted from the last successful refresh.
@@ -196,12 +201,15 @@ public class FeatureFlagService : IFeatureFlagService
         try
         {
             var allFeatures = await _context.FeatureFlags.ToListAsync();
-            // The cache is cleared before it is filled again, so for a moment every key is
-            // uncached and goes to the database.
-            _memoryCache.Clear();
-            foreach (var feature in allFeatures)
+            // The cache is cleared and filled again under the lock, so readers never see it
+            // partly filled.
+            lock (_cacheLock)
             {
-                _memoryCache[feature.FeatureKey] = feature.IsEnabled;
+                _memoryCache.Clear();
+                foreach (var feature in allFeatures)
+                {
+                    _memoryCache[feature.FeatureKey] = feature.IsEnabled;
+                }
             }
             _lastRefresh = DateTime.UtcNow;
             _logger.LogInformation("Refreshed feature flag cache with {Count} features", allFeatures.Count);
