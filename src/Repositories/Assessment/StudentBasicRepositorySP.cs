@@ -31,8 +31,8 @@ namespace LanvoVik.Repositories.Assessment
                 new SqlParameter("@Status", DBNull.Value));
             
             // The procedure searches by the number, so more than one row may come back; only the
-            // first is returned, or null when none match.
-            return result.FirstOrDefault();
+            // row whose student number equals the requested one is returned, or null when none does.
+            return result.FirstOrDefault(s => string.Equals(s.StudentNumber, studentNumber, StringComparison.OrdinalIgnoreCase));
         }
 
         public async Task<StudentBasicCreateDTO> CreateStudentAsync(StudentBasicCreateDTO student)
