@@ -226,7 +226,7 @@ namespace LanvoVik.Services
         {
             // Must be raised together with adding a matching V{n}.sql file, or the loop throws at
             // the missing file.
-            int targetVersion = 2; // change when adding new script
+            int targetVersion = Constants.DatabaseVersion.Current;
 
             var versionCmd = new SqlCommand(
                 "SELECT DbVersion FROM SystemInfo WHERE Id = 1",
