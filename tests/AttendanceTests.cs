@@ -94,6 +94,7 @@ public class AttendanceTests(ApiFixture api)
         Assert.Equal(4, Int(allSessions, "totalCount"));
 
         Assert.Equal(["ATT1-3"], Rows((await Get(url + "&stream=S")).GetProperty("data"), "studentNumber"));
+        Assert.Equal(Rows((await Get(url + "&stream=ALL")).GetProperty("data"), "studentNumber"), Rows((await Get(url + "&stream=All")).GetProperty("data"), "studentNumber"));
         Assert.Equal(["ATT1-3"], Rows((await Get("/api/Attendance/register?academicYear=3001&term=T1&category=Boarding")).GetProperty("data"), "studentNumber"));
         Assert.Equal(["1|Present", "2|Absent"], Rows((await Get(url + "&studentNumber=ATT1-1")).GetProperty("data"), "sessionNo", "status"));
     }
@@ -236,6 +237,7 @@ public class AttendanceTests(ApiFixture api)
 
         Assert.True((await Send(HttpMethod.Delete, $"/api/Attendance/holidays/{id}")).GetProperty("data").GetBoolean());
         Assert.Empty((await Data("/api/Attendance/holidays?academicYear=3008")).EnumerateArray());
+        Assert.False((await Send(HttpMethod.Delete, "/api/Attendance/holidays/999999")).GetProperty("data").GetBoolean());
     }
 
     [Fact]
@@ -251,6 +253,7 @@ public class AttendanceTests(ApiFixture api)
 
         await Send(HttpMethod.Delete, $"/api/Attendance/activities/{id}");
         Assert.Empty((await Data("/api/Attendance/activities?academicYear=3009")).EnumerateArray());
+        Assert.False((await Send(HttpMethod.Delete, "/api/Attendance/activities/999999")).GetProperty("data").GetBoolean());
     }
 
     /// <summary>

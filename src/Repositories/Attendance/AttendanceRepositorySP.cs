@@ -59,11 +59,10 @@ namespace LanvoVik.Repositories.Attendance
             cmd.Parameters.AddWithValue("@Term", term);
             cmd.Parameters.AddWithValue("@Class", className);
             // Blank or "ALL" for stream, section or category sends NULL, which the procedure
-            // treats as no filter. Only the exact upper-case "ALL" matches here, while the session
-            // check below ignores case.
-            cmd.Parameters.AddWithValue("@Stream", string.IsNullOrWhiteSpace(stream) || stream == "ALL" ? DBNull.Value : stream);
-            cmd.Parameters.AddWithValue("@Section", string.IsNullOrWhiteSpace(section) || section == "ALL" ? DBNull.Value : section);
-            cmd.Parameters.AddWithValue("@Category", string.IsNullOrWhiteSpace(category) || category == "ALL" ? DBNull.Value : category);
+            // treats as no filter. "ALL" is matched ignoring case, as the session check below is.
+            cmd.Parameters.AddWithValue("@Stream", string.IsNullOrWhiteSpace(stream) || stream.Equals("ALL", StringComparison.OrdinalIgnoreCase) ? DBNull.Value : stream);
+            cmd.Parameters.AddWithValue("@Section", string.IsNullOrWhiteSpace(section) || section.Equals("ALL", StringComparison.OrdinalIgnoreCase) ? DBNull.Value : section);
+            cmd.Parameters.AddWithValue("@Category", string.IsNullOrWhiteSpace(category) || category.Equals("ALL", StringComparison.OrdinalIgnoreCase) ? DBNull.Value : category);
             cmd.Parameters.AddWithValue("@AttendanceDate", (object)attendanceDate ?? DBNull.Value);
 
             // Handle SessionNo safely – convert empty strings / "ALL" to NULL
@@ -148,7 +147,8 @@ namespace LanvoVik.Repositories.Attendance
                     SessionNo = reader.GetInt32(reader.GetOrdinal("SessionNo")),
                     SessionName = reader["SessionName"]?.ToString(),
                     StartTime = reader.GetTimeSpan(reader.GetOrdinal("StartTime")),
-                    EndTime = reader.GetTimeSpan(reader.GetOrdinal("EndTime"))
+                    EndTime = reader.GetTimeSpan(reader.GetOrdinal("EndTime")),
+                    IsActive = (bool)reader["IsActive"]
                 };
             }
 
@@ -287,9 +287,8 @@ namespace LanvoVik.Repositories.Attendance
             _logger.LogInformation("Getting dashboard summary for: {AcademicYear}/{Term}", 
                 academicYear, term);
 
-            // "Today" is the UTC date, so near midnight it can differ from the school's local
-            // date.
-            var today = DateTime.UtcNow.Date;
+            // "Today" is the server's local date, under which attendance is saved.
+            var today = DateTime.Now.Date;
             var sql = @"
             SELECT 
                 COUNT(DISTINCT StudentNumber) AS TotalStudents,
@@ -375,9 +374,8 @@ namespace LanvoVik.Repositories.Attendance
             _logger.LogInformation("Deleting public holiday: {HolidayId}", holidayId);
 
             var sql = "DELETE FROM AttPublicHoliday WHERE HolidayId = {0}";
-            await _context.Database.ExecuteSqlRawAsync(sql, holidayId);
-            // True is returned whether or not any row was deleted.
-            return true;
+            // True only when a row was deleted.
+            return await _context.Database.ExecuteSqlRawAsync(sql, holidayId) > 0;
         }
 
         public async Task<IEnumerable<SchoolActivityDTO>> GetSchoolActivitiesAsync(string academicYear)
@@ -430,8 +428,7 @@ namespace LanvoVik.Repositories.Attendance
             _logger.LogInformation("Deleting school activity: {ActivityId}", activityId);
 
             var sql = "DELETE FROM AttSchoolActivity WHERE ActivityId = {0}";
-            await _context.Database.ExecuteSqlRawAsync(sql, activityId);
-            return true;
+            return await _context.Database.ExecuteSqlRawAsync(sql, activityId) > 0;
         }
         #endregion
 
