@@ -81,8 +81,9 @@ public class FinanceTests(ApiFixture api)
         Assert.True(listed.GetProperty("isOptional").GetBoolean());
         Assert.False(listed.GetProperty("isActive").GetBoolean());
 
-        await Call(HttpMethod.Delete, $"{F}/fee-types/{id}");
+        Assert.True((await Call(HttpMethod.Delete, $"{F}/fee-types/{id}")).GetProperty("data").GetBoolean());
         Assert.DoesNotContain((await Data($"{F}/fee-types")).EnumerateArray(), t => t.GetProperty("feeTypeId").GetInt32() == id);
+        Assert.Equal("Fee type not found", (await Call(HttpMethod.Delete, $"{F}/fee-types/{id}")).GetProperty("message").GetString());
 
         // a fee type that a fee structure uses stays
         var used = await FeeType("F1-USED", "Used");
@@ -112,6 +113,7 @@ public class FinanceTests(ApiFixture api)
         await Call(HttpMethod.Get, $"{F}/fees/structure/{id}", expected: HttpStatusCode.NotFound);
         await Call(HttpMethod.Put, $"{F}/fees/structure/{id}", StructureBody("2072", "T1", "F2A", tuition, 1m), HttpStatusCode.NotFound);
         Assert.DoesNotContain((await Data($"{F}/fees/structure")).EnumerateArray(), s => s.GetProperty("feeStructureId").GetInt32() == id);
+        Assert.False((await Call(HttpMethod.Delete, $"{F}/fees/structure/999999")).GetProperty("data").GetBoolean());
 
         await Post($"{F}/fees/structure", StructureBody("2072", "T1", "F2A", 987654, 1m), HttpStatusCode.InternalServerError);
     }

@@ -69,14 +69,17 @@ public class FinanceRepositorySP : IFinanceRepository
 
     public async Task<bool> DeleteFeeStructureAsync(int feeStructureId)
     {
+        if (await GetFeeStructureByIdAsync(feeStructureId) is null)
+            return false;
+
         await ExecuteStoredProcedureAsync(
             "spfin_DeleteFeeStructure",
             new SqlParameter("@FeeStructureId", feeStructureId)
         );
 
-        // Success is judged by reading the row back after the delete. True means
-        // spfin_GetFeeStructureById no longer returns it, which is also true if the id never
-        // existed.
+        // A structure that did not exist returns false above. Otherwise success is judged by
+        // reading the row back after the delete: true means spfin_GetFeeStructureById no longer
+        // returns it.
         var existing = await GetFeeStructureByIdAsync(feeStructureId);
         return existing is null;
     }
@@ -246,7 +249,7 @@ public class FinanceRepositorySP : IFinanceRepository
             result.Add(new StudentFeeGridDTO
             {
                 RowNum = reader["RowNum"] == DBNull.Value ? 0 : Convert.ToInt32(reader["RowNum"]),
-                StudentFeeId = reader["FeeStructureId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["FeeStructureId"]),
+                StudentFeeId = reader["StudentFeeId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["StudentFeeId"]),
                 StudentTermId = reader["StudentTermId"] == DBNull.Value ? null : Convert.ToInt32(reader["StudentTermId"]),
                 StudentNumber = reader["StudentNumber"]?.ToString() ?? "",
                 FirstName = reader["FirstName"]?.ToString(),
@@ -826,11 +829,11 @@ public class FinanceRepositorySP : IFinanceRepository
 
     public async Task<bool> DeleteFeeTypeAsync(int feeTypeId)
     {
-        await ExecuteStoredProcedureAsync(
+        // True only when spfin_DeleteFeeType deleted a row.
+        return await ExecuteStoredProcedureAsync(
             "spfin_DeleteFeeType",
             new SqlParameter("@FeeTypeId", feeTypeId)
-        );
-        return true;
+        ) > 0;
     }
 
     // ─────────────────────────────────────────────────────────────
@@ -838,9 +841,10 @@ public class FinanceRepositorySP : IFinanceRepository
     // ─────────────────────────────────────────────────────────────
 
     /// <summary>
-    /// Executes a stored procedure that does not return a result set.
+    /// Executes a stored procedure that does not return a result set, and returns the number of
+    /// rows it reports as affected.
     /// </summary>
-    private async Task ExecuteStoredProcedureAsync(string procedureName, params SqlParameter[] parameters)
+    private async Task<int> ExecuteStoredProcedureAsync(string procedureName, params SqlParameter[] parameters)
     {
         // Each helper call opens its own connection. Two calls in one method therefore never share
         // a transaction.
@@ -848,7 +852,7 @@ public class FinanceRepositorySP : IFinanceRepository
         await using var cmd = new SqlCommand(procedureName, conn) { CommandType = System.Data.CommandType.StoredProcedure };
         cmd.Parameters.AddRange(parameters);
         await conn.OpenAsync();
-        await cmd.ExecuteNonQueryAsync();
+        return await cmd.ExecuteNonQueryAsync();
     }
 
     /// <summary>
