@@ -184,8 +184,9 @@ public class CommentTests(ApiFixture api)
             new { commentTextId = id, commentDescriptorId = descriptor, minMark = min, maxMark = max, commentText = text, isActive = true };
         await Send(HttpMethod.Put, "/api/Comment/bulk-update", new[] { Edit(Id(0), 0, 49.99m, "Poor"), Edit(Id(2), 80, 100, "Excellent") });
         Assert.Equal(["Poor", "Fair", "Excellent"], Texts(await Data($"/api/Comment/{descriptor}/texts")));
-        await Send(HttpMethod.Delete, "/api/Comment/bulk-delete", new[] { Id(0), Id(1) });
+        Assert.True((await Send(HttpMethod.Delete, "/api/Comment/bulk-delete", new[] { Id(0), Id(1) })).GetProperty("data").GetBoolean());
         Assert.Equal(["Excellent"], Texts(await Data($"/api/Comment/{descriptor}/texts")));
+        Assert.False((await Send(HttpMethod.Delete, "/api/Comment/bulk-delete", new[] { Id(0), Id(2) })).GetProperty("data").GetBoolean());
     }
 
     [Fact]

@@ -814,18 +814,19 @@ namespace LanvoVik.Repositories
 
         /// <summary>
         /// Updates run one after another with no shared transaction. If one throws, the earlier
-        /// updates stay applied and the rest are skipped. Because each result is ignored, an update
-        /// that affected nothing still leads to a return of true.
+        /// updates stay applied and the rest are skipped. True only when every update affected its
+        /// row.
         /// </summary>
         public async Task<bool> BulkUpdateCommentsAsync(List<CommentTextDTO> commentTexts)
         {
             try
             {
+                var allUpdated = true;
                 foreach (var comment in commentTexts)
                 {
-                    await UpdateCommentTextAsync(comment);
+                    allUpdated &= await UpdateCommentTextAsync(comment);
                 }
-                return true;
+                return allUpdated;
             }
             catch (Exception ex)
             {
@@ -838,13 +839,14 @@ namespace LanvoVik.Repositories
             try
             {
                 // Every id is hard-deleted one by one with no transaction. A failure partway
-                // through leaves the earlier deletions in place, and ids that matched nothing do
-                // not change the true result.
+                // through leaves the earlier deletions in place. True only when every id deleted a
+                // row.
+                var allDeleted = true;
                 foreach (var id in commentTextIds)
                 {
-                    await DeleteCommentTextAsync(id, false); // Hard delete
+                    allDeleted &= await DeleteCommentTextAsync(id, false); // Hard delete
                 }
-                return true;
+                return allDeleted;
             }
             catch (Exception ex)
             {
