@@ -60,6 +60,7 @@ public class PlatformTests(ApiFixture api)
             Flag("ev.roles", roles: "Admin, Teacher"),
             Flag("ev.schools", schools: "1, 7"),
             Flag("ev.nobody", rollout: "-1"),
+            Flag("ev.zero", rollout: "0"),
         };
         foreach (var flag in flags)
             Assert.Equal(HttpStatusCode.Created, (await Client.PostAsJsonAsync("/api/FeatureFlags", flag)).StatusCode);
@@ -73,6 +74,8 @@ public class PlatformTests(ApiFixture api)
         Assert.True(await Check("ev.schools", "?schoolId=7"));
         Assert.False(await Check("ev.schools", "?schoolId=2"));
         Assert.False(await Check("ev.nobody"));
+        for (var i = 0; i < 300; i++)
+            Assert.False(await Check("ev.zero"));
         Assert.False(await Check("ev.missing"));
 
         var forUser = await api.GetJson<Dictionary<string, bool>>("/api/FeatureFlags/user/features?userRole=Parent&schoolId=7");

@@ -29,8 +29,13 @@ public class FeatureFlagService : IFeatureFlagService
 
     public async Task<bool> IsFeatureEnabledAsync(string featureKey, string? userRole = null, int? schoolId = null)
     {
-        // A key cached as disabled returns false without checking the database or the 5-minute
-        // refresh. A key that is cached as enabled, or not cached at all, goes on to the full
+        // The refresh runs at most once per 5 minutes, counted from the last successful refresh.
+        // If a refresh fails, _lastRefresh stays the same, so the next call tries again.
+        if (DateTime.UtcNow - _lastRefresh > CacheDuration)
+            await RefreshCacheAsync();
+
+        // After the refresh check, a key cached as disabled returns false without checking the
+        // database. A key that is cached as enabled, or not cached at all, goes on to the full
         // database check.
         bool isCached;
         bool cached;
@@ -38,11 +43,6 @@ public class FeatureFlagService : IFeatureFlagService
             isCached = _memoryCache.TryGetValue(featureKey, out cached);
         if (isCached && !cached)
             return false;
-
-        // The refresh runs at most once per 5 minutes, counted from the last successful refresh.
-        // If a refresh fails, _lastRefresh stays the same, so the next call tries again.
-        if (DateTime.UtcNow - _lastRefresh > CacheDuration)
-            await RefreshCacheAsync();
 
         var feature = await _context.FeatureFlags
             .FirstOrDefaultAsync(f => f.FeatureKey == featureKey);
@@ -92,9 +92,9 @@ public class FeatureFlagService : IFeatureFlagService
             {
                 var random = new Random();
                 // Next(100) returns 0 to 99 and is drawn fresh on every call, so the same user can
-                // get different answers. With percentage 30, a draw of 0 to 30 passes, which is 31
+                // get different answers. With percentage 30, a draw of 0 to 29 passes, which is 30
                 // of the 100 values.
-                if (random.Next(100) > percentage)
+                if (random.Next(100) >= percentage)
                     return false;
             }
         }
