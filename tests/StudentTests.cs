@@ -358,8 +358,9 @@ public class StudentTests(ApiFixture api)
         Assert.Equal(["AX-01"], Numbers(active));
         Assert.Equal("AXB", Text(active[0], "class"));
 
-        await Post("/api/Basic/exclude-student-from-term", new { academicYear = "2081", term = "T1", @class = "AXA", students = new[] { new { studentNumber = "AX-99" } } },
-            HttpStatusCode.InternalServerError);
+        var partial = await Post("/api/Basic/exclude-student-from-term", new { academicYear = " 2081 ", term = "T1 ", @class = "AXA", students = new[] { new { studentNumber = "AX-01" }, new { studentNumber = "AX-99" } } });
+        Assert.Equal("Successfully excluded 1 student(s). Failed: 1.", Text(partial, "message"));
+        Assert.Empty((await Roster("2081", "T1")).EnumerateArray());
         await Post("/api/Basic/exclude-student-from-term", new { academicYear = "2081", term = "T1", @class = " ", students = new[] { new { studentNumber = "AX-03" } } },
             HttpStatusCode.BadRequest);
     }

@@ -393,15 +393,15 @@ namespace LanvoVik.Services.Basic
 
             foreach (var student in updatedStudents)
             {
-                // Only StudentNumber is trimmed here. Year, term, class, stream and the row fields
-                // go through as given. Class and stream come from the request, not from each
-                // student.
+                // Year, term, class, stream and StudentNumber are trimmed, as in
+                // AddStudentsToTermAsync; the row fields go through as given. Class and stream come
+                // from the request, not from each student.
                 var mappedDto = new StudentTermCreateDTO
                 {
-                    AcademicYear = request.AcademicYear,
-                    Term = request.Term,
-                    Class = request.Class,
-                    Stream = request.Stream,
+                    AcademicYear = request.AcademicYear?.Trim(),
+                    Term = request.Term?.Trim(),
+                    Class = request.Class?.Trim(),
+                    Stream = request.Stream?.Trim(),
                     StudentNumber = student.StudentNumber.Trim(),
                     PaymentCode = student.PaymentCode,
                     Category = student.Category,
@@ -409,14 +409,21 @@ namespace LanvoVik.Services.Basic
                     Status = string.IsNullOrWhiteSpace(student.Status) ? "INACTIVE" : student.Status
                 };
 
-                // Unlike the add path, there is no try/catch here. A repository exception ends the
-                // loop and propagates, and the counts are lost.
-                var result = await _studentBasicRepository.ExcludeStudentFromTermAsync(mappedDto);
-                if (result)
+                // As in the add path, each row's exception is counted as a failure, so one bad row
+                // does not stop the rest.
+                try
                 {
-                    successCount++;
+                    var result = await _studentBasicRepository.ExcludeStudentFromTermAsync(mappedDto);
+                    if (result)
+                    {
+                        successCount++;
+                    }
+                    else
+                    {
+                        failureCount++;
+                    }
                 }
-                else
+                catch
                 {
                     failureCount++;
                 }
