@@ -258,7 +258,7 @@ public class StudentTests(ApiFixture api)
         Assert.Equal(["S9-01", "S9-02"], Numbers(list));
         Assert.Equal("Photogrid Tia Ann", Text(list[0], "fullName"));
         Assert.Equal("PHOTOGRID+TIA+ANN", Text(list[0], "photoFileName"));
-        Assert.Equal(Path.Combine(api.PhotoFolder, "CLASS", "Blue"), Text(list[0], "photoDirectory"));
+        Assert.Equal(Path.Combine(api.PhotoFolder, "CLASS", "S9A", "Blue"), Text(list[0], "photoDirectory"));
         Assert.Equal(["S9-01"], Numbers(await Data("/api/StudentPhoto?search=Photogrid&academicYear=2099&term=T2")));
 
         var groups = (await Data("/api/StudentPhoto/grouped?academicYear=2099")).EnumerateArray()
@@ -277,8 +277,10 @@ public class StudentTests(ApiFixture api)
     [Fact]
     public async Task S10_photo_directory_and_file_name_are_computed_and_a_missing_photo_is_not_found()
     {
-        Assert.Equal(Path.Combine(api.PhotoFolder, "CLASS", "Green"),
+        Assert.Equal(Path.Combine(api.PhotoFolder, "CLASS", "S10A", "Green"),
             Text(await api.GetJson<JsonElement>("/api/StudentPhoto/photo-directory?className=S10A&stream=Green"), "data"));
+        Assert.Equal(Path.Combine(api.PhotoFolder, "CLASS", "S11B", "Green"),
+            Text(await api.GetJson<JsonElement>("/api/StudentPhoto/photo-directory?className=S11B&stream=Green"), "data"));
         Assert.Equal("DOE+JANE+ANN",
             Text(await api.GetJson<JsonElement>("/api/StudentPhoto/photo-filename?lastName=Doe&firstName=Jane&otherNames=Ann"), "data"));
         Assert.Equal("DOE+JANE", Text(await api.GetJson<JsonElement>("/api/StudentPhoto/photo-filename?lastName=doe&firstName=jane"), "data"));

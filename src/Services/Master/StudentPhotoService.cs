@@ -55,10 +55,10 @@ namespace LanvoVik.Services.Master
             string? category = null)
         {
             // The connection belongs to the DbContext and is not disposed here. It is opened only
-            // when closed and is closed again in the finally block, even if it was already open on
-            // entry.
+            // when closed, and closed again in the finally block only when it was opened here.
             var connection = _context.Database.GetDbConnection();
-            if (connection.State != ConnectionState.Open)
+            var openedHere = connection.State != ConnectionState.Open;
+            if (openedHere)
                 await connection.OpenAsync();
 
             try
@@ -116,7 +116,7 @@ namespace LanvoVik.Services.Master
             }
             finally
             {
-                if (connection.State == ConnectionState.Open)
+                if (openedHere)
                     await connection.CloseAsync();
             }
         }
@@ -129,7 +129,8 @@ namespace LanvoVik.Services.Master
             string? category = null)
         {
             var connection = _context.Database.GetDbConnection();
-            if (connection.State != ConnectionState.Open)
+            var openedHere = connection.State != ConnectionState.Open;
+            if (openedHere)
                 await connection.OpenAsync();
 
             try
@@ -199,7 +200,7 @@ namespace LanvoVik.Services.Master
             }
             finally
             {
-                if (connection.State == ConnectionState.Open)
+                if (openedHere)
                     await connection.CloseAsync();
             }
         }
@@ -207,7 +208,8 @@ namespace LanvoVik.Services.Master
         public async Task<PhotoGridFilterOptionsDTO> GetFilterOptionsAsync()
         {
             var connection = _context.Database.GetDbConnection();
-            if (connection.State != ConnectionState.Open)
+            var openedHere = connection.State != ConnectionState.Open;
+            if (openedHere)
                 await connection.OpenAsync();
 
             try
@@ -265,19 +267,19 @@ namespace LanvoVik.Services.Master
             }
             finally
             {
-                if (connection.State == ConnectionState.Open)
+                if (openedHere)
                     await connection.CloseAsync();
             }
         }
 
         /// <summary>
-        /// The path is the base path plus the class folder plus the stream when one is given.
-        /// className is never used, so all classes share one folder. For example, stream "EAST"
-        /// with the defaults gives D:\SCHOOLEASY_PHOTOS\CLASS\EAST.
+        /// The path is the base path plus the class folder plus the class name plus the stream when
+        /// one is given. For example, class "S1A" and stream "EAST" with the defaults give
+        /// D:\SCHOOLEASY_PHOTOS\CLASS\S1A\EAST.
         /// </summary>
         public string ComputePhotoDirectory(string className, string? stream)
         {
-            var directory = Path.Combine(_photoBasePath, _classFolder);
+            var directory = Path.Combine(_photoBasePath, _classFolder, className);
 
             if (!string.IsNullOrEmpty(stream))
             {
