@@ -178,14 +178,20 @@ END";
 
             _logger.LogInformation("Executing script {Script}", fileName);
 
-            // Batches are split on a line starting with GO, which SqlCommand does not understand
-            // itself; any line that begins with those letters is split the same way.
-            var batches = sqlContent.Split(
-                new[] { "\nGO", "\r\nGO" },
-                StringSplitOptions.RemoveEmptyEntries);
+            // Batches are split on lines holding GO alone, which SqlCommand does not understand
+            // itself, as DatabaseInitializationService2 and StoredProcedureUpdater do; empty
+            // batches are skipped.
+            var batches = System.Text.RegularExpressions.Regex.Split(
+                sqlContent,
+                @"^\s*GO\s*$",
+                System.Text.RegularExpressions.RegexOptions.IgnoreCase |
+                System.Text.RegularExpressions.RegexOptions.Multiline);
 
             foreach (var batch in batches)
             {
+                if (string.IsNullOrWhiteSpace(batch))
+                    continue;
+
                 using var cmd = new SqlCommand(batch.Trim(), connection);
                 await cmd.ExecuteNonQueryAsync();
             }
