@@ -873,9 +873,10 @@ namespace LanvoVik.Repositories.Admin
                         outputParam.Direction = ParameterDirection.Output;
                         command.Parameters.Add(outputParam);
 
-                        // Grade is sent with size 1, and marks use precision 5, scale 2, so the
-                        // largest mark is 999.99.
-                        var p1 = command.CreateParameter(); p1.ParameterName = "@Grade"; p1.DbType = DbType.String; p1.Size = 1; p1.Value = dto.Grade; command.Parameters.Add(p1);
+                        // Grade is sent with size 10, as in the list filter, so a grade such as A+
+                        // is sent whole. Marks use precision 5, scale 2, so the largest mark is
+                        // 999.99.
+                        var p1 = command.CreateParameter(); p1.ParameterName = "@Grade"; p1.DbType = DbType.String; p1.Size = 10; p1.Value = dto.Grade; command.Parameters.Add(p1);
                         var p2 = command.CreateParameter(); p2.ParameterName = "@MinMark"; p2.DbType = DbType.Decimal; p2.Precision = 5; p2.Scale = 2; p2.Value = dto.MinMark; command.Parameters.Add(p2);
                         var p3 = command.CreateParameter(); p3.ParameterName = "@MaxMark"; p3.DbType = DbType.Decimal; p3.Precision = 5; p3.Scale = 2; p3.Value = dto.MaxMark; command.Parameters.Add(p3);
                         var p4 = command.CreateParameter(); p4.ParameterName = "@GradeLevel"; p4.DbType = DbType.String; p4.Size = 50; p4.Value = dto.GradeLevel; command.Parameters.Add(p4);
@@ -906,7 +907,7 @@ namespace LanvoVik.Repositories.Admin
                         command.CommandType = CommandType.StoredProcedure;
 
                         var p1 = command.CreateParameter(); p1.ParameterName = "@GradeId"; p1.DbType = DbType.Int32; p1.Value = dto.GradeId; command.Parameters.Add(p1);
-                        var p2 = command.CreateParameter(); p2.ParameterName = "@Grade"; p2.DbType = DbType.String; p2.Size = 1; p2.Value = dto.Grade; command.Parameters.Add(p2);
+                        var p2 = command.CreateParameter(); p2.ParameterName = "@Grade"; p2.DbType = DbType.String; p2.Size = 10; p2.Value = dto.Grade; command.Parameters.Add(p2);
                         var p3 = command.CreateParameter(); p3.ParameterName = "@MinMark"; p3.DbType = DbType.Decimal; p3.Precision = 5; p3.Scale = 2; p3.Value = dto.MinMark; command.Parameters.Add(p3);
                         var p4 = command.CreateParameter(); p4.ParameterName = "@MaxMark"; p4.DbType = DbType.Decimal; p4.Precision = 5; p4.Scale = 2; p4.Value = dto.MaxMark; command.Parameters.Add(p4);
                         var p5 = command.CreateParameter(); p5.ParameterName = "@GradeLevel"; p5.DbType = DbType.String; p5.Size = 50; p5.Value = dto.GradeLevel; command.Parameters.Add(p5);
@@ -1812,10 +1813,9 @@ namespace LanvoVik.Repositories.Admin
                                     nextTermBegin = reader.GetDateTime(columnIndexes["NextTermBegin"]);
                                 }
                                 
-                                // The active flag uses the server's local clock and includes both
-                                // ends. If TermEnd holds midnight, later hours of that same day
-                                // count as inactive.
-                                var now = DateTime.Now;
+                                // The active flag compares the server's local date with the term's
+                                // dates and includes both ends, so the whole last day is active.
+                                var now = DateTime.Today;
 
                                 terms.Add(new AdminTermSettingsDTO
                                 {
@@ -1824,7 +1824,7 @@ namespace LanvoVik.Repositories.Admin
                                     StartDate = termBegin,
                                     EndDate = termEnd,
                                     NextTermBegin = nextTermBegin,
-                                    IsActive = now >= termBegin && now <= termEnd
+                                    IsActive = now >= termBegin.Date && now <= termEnd.Date
                                 });
                             }
                         }
@@ -1873,7 +1873,7 @@ namespace LanvoVik.Repositories.Admin
                                 // GetTermsAsync.
                                 var termBegin = reader.GetDateTime(3);
                                 var termEnd = reader.GetDateTime(4);
-                                var now = DateTime.Now;
+                                var now = DateTime.Today;
 
                                 return new AdminTermSettingsDTO
                                 {
@@ -1882,7 +1882,7 @@ namespace LanvoVik.Repositories.Admin
                                     StartDate = termBegin,
                                     EndDate = termEnd,
                                     NextTermBegin = reader.GetDateTime(5),
-                                    IsActive = now >= termBegin && now <= termEnd
+                                    IsActive = now >= termBegin.Date && now <= termEnd.Date
                                 };
                             }
                         }
