@@ -138,11 +138,11 @@ namespace LanvoVik.Repositories
         /// Loads one band and all its remarks, in the order the procedure returns them, without
         /// sorting.
         /// </summary>
-        public async Task<GradeDescriptorDTO> GetDescriptorByIdAsync(int descriptorId)
+        public async Task<GradeDescriptorDTO?> GetDescriptorByIdAsync(int descriptorId)
         {
-            // With no matching rows this empty DTO is returned rather than null, so callers see
-            // DescriptorId 0 and no remarks.
+            // With no matching rows null is returned, so callers can answer "not found".
             var descriptor = new GradeDescriptorDTO();
+            bool descriptorLoaded = false;
 
             try
             {
@@ -160,7 +160,6 @@ namespace LanvoVik.Repositories
                 command.Parameters.Add(parameter);
 
                 using var reader = await command.ExecuteReaderAsync();
-                bool descriptorLoaded = false;
                 
                 while (await reader.ReadAsync())
                 {
@@ -205,7 +204,7 @@ namespace LanvoVik.Repositories
                 throw new Exception($"Error getting descriptor by ID: {ex.Message}");
             }
 
-            return descriptor;
+            return descriptorLoaded ? descriptor : null;
         }
 
         /// <summary>
