@@ -92,11 +92,10 @@ namespace LanvoVik.Repositories.Assessment
 
         public async Task<bool> DeleteStudentAsync(string studentNumber)
         {
-            // This always returns true once the procedure runs without throwing. It does not show
-            // whether any row was actually deleted.
-            await ExecuteStoredProcedureAsync("asst_DeleteStudent", new SqlParameter("@StudentNumber", studentNumber));
+            // True only when the procedure reports a deleted row, as in StudentMasterRepositorySP.
+            var rowsAffected = await ExecuteStoredProcedureAsync("asst_DeleteStudent", new SqlParameter("@StudentNumber", studentNumber));
             _logger.LogInformation("Deleted student with number {StudentNumber}", studentNumber);
-            return true;
+            return rowsAffected > 0;
         }
 
         public async Task<IEnumerable<StudentDTO>> GetStudentsByTermAsync(string academicYear, string term)
@@ -275,7 +274,7 @@ namespace LanvoVik.Repositories.Assessment
         /// Opens a fresh connection for each call and disposes it on return, so separate calls
         /// share no transaction.
         /// </summary>
-        private async Task ExecuteStoredProcedureAsync(string procedureName, params SqlParameter[] parameters)
+        private async Task<int> ExecuteStoredProcedureAsync(string procedureName, params SqlParameter[] parameters)
         {
             using var connection = new SqlConnection(_connectionString);
             await connection.OpenAsync();
@@ -284,7 +283,7 @@ namespace LanvoVik.Repositories.Assessment
             command.CommandType = System.Data.CommandType.StoredProcedure;
             command.Parameters.AddRange(parameters);
 
-            await command.ExecuteNonQueryAsync();
+            return await command.ExecuteNonQueryAsync();
         }
 
         private async Task<IEnumerable<T>> ExecuteStoredProcedureQueryAsync<T>(string procedureName, params SqlParameter[] parameters)
