@@ -66,11 +66,12 @@ namespace LanvoVik.Services
             // each call so its current fields are returned.
             if (!string.IsNullOrEmpty(_cachedDefaultVersion))
             {
-                // This looks up by number alone, so once cached the row is returned even if its
-                // IsDefault flag has since been cleared elsewhere.
+                // The cached number's row is taken only while it is still the default; otherwise
+                // the default is queried as when nothing is cached.
                 var cached = await _context.ApiVersions
-                    .FirstOrDefaultAsync(v => v.VersionNumber == _cachedDefaultVersion);
-                return cached;
+                    .FirstOrDefaultAsync(v => v.VersionNumber == _cachedDefaultVersion && v.IsDefault);
+                if (cached != null)
+                    return cached;
             }
 
             var version = await _context.ApiVersions
@@ -204,12 +205,12 @@ namespace LanvoVik.Services
                 throw new KeyNotFoundException($"API version '{versionNumber}' not found");
             }
 
-            // The cache is set before the save; if SaveChangesAsync throws, the cache names a
-            // default the database does not hold.
+            // The cache is set only after the save, so it never names a default the database
+            // does not hold.
             newDefault.IsDefault = true;
-            _cachedDefaultVersion = newDefault.VersionNumber;
 
             await _context.SaveChangesAsync();
+            _cachedDefaultVersion = newDefault.VersionNumber;
 
             _logger.LogInformation("Set default API version to: {VersionNumber}", versionNumber);
         }
