@@ -108,9 +108,9 @@ namespace LanvoVik.Repositories
                 await command.ExecuteNonQueryAsync();
 
                 var result = new Dictionary<string, object>();
-                // Only pure Output parameters are collected. InputOutput and ReturnValue
-                // parameters are not returned.
-                foreach (var param in paramList.Where(p => p.Direction == ParameterDirection.Output))
+                // Every parameter that is not Input is collected: Output, InputOutput and
+                // ReturnValue.
+                foreach (var param in paramList.Where(p => p.Direction != ParameterDirection.Input))
                 {
                     // A null value becomes an empty string, but a SQL NULL output arrives as
                     // DBNull.Value, not null, and is kept as is.
