@@ -233,17 +233,16 @@ namespace LanvoVik.Repositories.Assessment
             using var cmd = new SqlCommand("asst_UpsertStudentTerm", conn);
             cmd.CommandType = CommandType.StoredProcedure;
             
-            // Unlike CreateStudentAsync, these values go through AddWithValue without null
-            // handling, so a null property leaves that parameter without a value in the call.
-            cmd.Parameters.AddWithValue("@StudentNumber", dto.StudentNumber);
-            cmd.Parameters.AddWithValue("@AcademicYear", dto.AcademicYear);
-            cmd.Parameters.AddWithValue("@Term", dto.Term);
-            cmd.Parameters.AddWithValue("@Class", dto.Class);
-            cmd.Parameters.AddWithValue("@Stream", dto.Stream);
-            cmd.Parameters.AddWithValue("@Section", dto.Section);
-            cmd.Parameters.AddWithValue("@Category", dto.Category);
+            // A null property is sent as DBNull, as in CreateStudentAsync.
+            cmd.Parameters.AddWithValue("@StudentNumber", (object?)dto.StudentNumber ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@AcademicYear", (object?)dto.AcademicYear ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Term", (object?)dto.Term ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Class", (object?)dto.Class ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Stream", (object?)dto.Stream ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Section", (object?)dto.Section ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Category", (object?)dto.Category ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@PaymentCode", (object?)dto.PaymentCode ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@Status", dto.Status);
+            cmd.Parameters.AddWithValue("@Status", (object?)dto.Status ?? DBNull.Value);
 
             await conn.OpenAsync();
             await cmd.ExecuteNonQueryAsync();
