@@ -44,7 +44,7 @@ namespace LanvoVik.Repositories.Assessment
             command.Parameters.AddWithValue("@AcademicYear", comment.AcademicYear);
             command.Parameters.AddWithValue("@Term", comment.Term);
             command.Parameters.AddWithValue("@Class", comment.Class);
-            command.Parameters.AddWithValue("@Stream", comment.Stream);
+            command.Parameters.AddWithValue("@Stream", (object?)comment.Stream ?? DBNull.Value);
             command.Parameters.AddWithValue("@CommentType", comment.CommentType);
             command.Parameters.AddWithValue("@MinMark", comment.MinMark);
             command.Parameters.AddWithValue("@MaxMark", comment.MaxMark);
@@ -186,7 +186,7 @@ namespace LanvoVik.Repositories.Assessment
             command.Parameters.AddWithValue("@AcademicYear", comment.AcademicYear);
             command.Parameters.AddWithValue("@Term", comment.Term);
             command.Parameters.AddWithValue("@Class", comment.Class);
-            command.Parameters.AddWithValue("@Stream", comment.Stream);
+            command.Parameters.AddWithValue("@Stream", (object?)comment.Stream ?? DBNull.Value);
             command.Parameters.AddWithValue("@CommentType", comment.CommentType);
             command.Parameters.AddWithValue("@MinMark", comment.MinMark);
             command.Parameters.AddWithValue("@MaxMark", comment.MaxMark);
