@@ -342,6 +342,8 @@ public class ParentTests(ApiFixture api)
         var t3 = (await Links($"/api/ParentPortal/students/{id}?academicYear=2389&term=T3"))[0];
         Assert.False(t3.TryGetProperty("studentTermId", out _));
         Assert.Equal("PR9-01", Text(t3, "studentNumber"));
+        var latest = (await Links($"/api/ParentPortal/students/{id}"))[0];
+        Assert.Equal(["2389", "T2", "PD"], new[] { "academicYear", "term", "class" }.Select(p => Text(latest, p)));
     }
 
     [Fact]
@@ -376,6 +378,9 @@ public class ParentTests(ApiFixture api)
         Assert.Equal(["PD-02"], Values(office.GetProperty("pendingStudents"), "studentNumber"));
         Assert.Equal(["R10 Heroes"], Values(office.GetProperty("holidays"), "title"));
         Assert.Equal(announcements, Values(office.GetProperty("announcements"), "title"));
+
+        var anyTerm = (await Get($"/api/ParentPortal/dashboard/{id}")).GetProperty("data");
+        Assert.Equal(["PD-02:PENDING"], anyTerm.GetProperty("pendingStudents").EnumerateArray().Select(s => $"{Text(s, "studentNumber")}:{Text(s, "linkStatus")}"));
 
         var pending = await Register("r10pending", "0796");
         await Get($"/api/ParentPortal/dashboard/{pending}?academicYear=2392&term=T1", HttpStatusCode.BadRequest);

@@ -18,8 +18,8 @@ public sealed class ParentPortalController : ControllerBase
     [HttpGet("dashboard/{parentId:int}")]
     public async Task<IActionResult> GetDashboard(
         int parentId,
-        [FromQuery] string academicYear,
-        [FromQuery] string term)
+        [FromQuery] string? academicYear = null,
+        [FromQuery] string? term = null)
     {
         var result = await _service.GetDashboardAsync(parentId, academicYear, term);
         return result.Success ? Ok(result) : BadRequest(result);
@@ -28,8 +28,8 @@ public sealed class ParentPortalController : ControllerBase
     [HttpGet("students/{parentId:int}")]
     public async Task<IActionResult> GetStudents(
         int parentId,
-        [FromQuery] string academicYear,
-        [FromQuery] string term)
+        [FromQuery] string? academicYear = null,
+        [FromQuery] string? term = null)
     {
         var result = await _service.GetStudentsAsync(parentId, academicYear, term);
         return result.Success ? Ok(result) : BadRequest(result);
