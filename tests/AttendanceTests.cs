@@ -219,6 +219,9 @@ public class AttendanceTests(ApiFixture api)
         Assert.True(access.TryGetProperty("timestamp", out _));
 
         await Get(url + "&academicYear=3007", HttpStatusCode.BadRequest);
+        var byNumber = await Get("/api/ParentAttendance/verify-access?studentNumber=ATT7-1&academicYear=3007&term=T1");
+        Assert.Equal(["2030-03-11T00:00:00|1|Late"], Rows(byNumber.GetProperty("data"), "attendanceDate", "session", "status"));
+        Assert.Equal("A student number is required to access attendance information.", Text(await Get("/api/ParentAttendance/verify-access", HttpStatusCode.BadRequest), "message"));
     }
 
     [Fact]

@@ -40,12 +40,12 @@ namespace LanvoVik.Controllers.Attendance
         /// <returns>The student's attendance records</returns>
         [HttpGet("verify-access")]
         public async Task<IActionResult> VerifyAccess(
-            [FromQuery] string studentNumber,
-            [FromQuery] string parentId,
-            [FromQuery] string parentPhone,
-            [FromQuery] string accessCode,
-            [FromQuery] string academicYear,
-            [FromQuery] string term)
+            [FromQuery] string? studentNumber = null,
+            [FromQuery] string? parentId = null,
+            [FromQuery] string? parentPhone = null,
+            [FromQuery] string? accessCode = null,
+            [FromQuery] string? academicYear = null,
+            [FromQuery] string? term = null)
         {
             // If student number is provided, get attendance records
             if (!string.IsNullOrWhiteSpace(studentNumber))
