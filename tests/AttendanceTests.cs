@@ -283,6 +283,10 @@ public class AttendanceTests(ApiFixture api)
         Assert.Equal(["ATR3010-1|Amy|Present|2030-05-06T00:00:00", "ATR3010-2|Ben|Absent|2030-05-06T00:00:00"],
             Rows(await Data($"/api/Attendance/report/daily?{filter}&stream=E&attendanceDate=2030-05-06&sessionId=1"), "studentNumber", "firstName", "attendanceStatus", "attendanceDate"));
         Assert.Equal(["Present", "Late", "Present"], Rows(await Data($"/api/Attendance/report/daily?{filter}&stream=ALL&attendanceDate=2030-05-06"), "attendanceStatus"));
+        Assert.Equal(["Present", "Late", "Present"], Rows(await Data($"/api/Attendance/report/daily?{filter}&attendanceDate=2030-05-06"), "attendanceStatus"));
+        Assert.Equal(21, (await Data($"/api/Attendance/report/weekly?{filter}&dateInWeek=2030-05-12")).GetArrayLength());
+        Assert.Equal(93, (await Data($"/api/Attendance/report/monthly?{filter}&dateInMonth=2030-05-20")).GetArrayLength());
+        Assert.Equal(["ATR3010-1", "ATR3010-2", "ATR3010-3"], Rows(await Data($"/api/Attendance/report/monthly/summary?{filter}&dateInMonth=2030-05-01"), "studentNumber"));
 
         var weekly = await Data($"/api/Attendance/report/weekly?{filter}&stream=W&dateInWeek=2030-05-12");
         Assert.Equal(["Present", "Absent", "Holiday", "Absent", "Absent", "Weekend", "Weekend"], Rows(weekly, "attendanceStatus"));
@@ -302,6 +306,7 @@ public class AttendanceTests(ApiFixture api)
     {
         await ReportWeek("3014");
         var week = await Data("/api/Attendance/report/weekly-full?academicYear=3014&term=T1&className=AT3014&stream=E&dateInWeek=2030-05-09");
+        Assert.Equal(3, (await Data("/api/Attendance/report/weekly-full?academicYear=3014&term=T1&className=AT3014&dateInWeek=2030-05-09")).GetProperty("studentSummaries").GetArrayLength());
 
         Assert.Equal(["Present", "Present", "Holiday", "Excused", "Absent", "Weekend", "Weekend", "Late", "Present", "Holiday", "Absent", "Absent", "Weekend", "Weekend"],
             Rows(week.GetProperty("dailyRecords"), "attendanceStatus"));

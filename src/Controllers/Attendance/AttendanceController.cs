@@ -533,7 +533,7 @@ namespace LanvoVik.Controllers.Attendance
             [FromQuery] string academicYear,
             [FromQuery] string term,
             [FromQuery] string className,
-            [FromQuery] string stream,
+            [FromQuery] string? stream,
             [FromQuery] DateTime attendanceDate,
             [FromQuery] int? sessionId = null)
         {
@@ -568,7 +568,7 @@ namespace LanvoVik.Controllers.Attendance
             [FromQuery] string academicYear,
             [FromQuery] string term,
             [FromQuery] string className,
-            [FromQuery] string stream,
+            [FromQuery] string? stream,
             [FromQuery] DateTime dateInWeek)
         {
             try
@@ -600,7 +600,7 @@ namespace LanvoVik.Controllers.Attendance
     [FromQuery] string academicYear,
     [FromQuery] string term,
     [FromQuery] string className,
-    [FromQuery] string stream,
+    [FromQuery] string? stream,
     [FromQuery] DateTime dateInWeek)
         {
             try
@@ -645,7 +645,7 @@ namespace LanvoVik.Controllers.Attendance
             [FromQuery] string academicYear,
             [FromQuery] string term,
             [FromQuery] string className,
-            [FromQuery] string stream,
+            [FromQuery] string? stream,
             [FromQuery] DateTime dateInMonth)
         {
             try
@@ -679,7 +679,7 @@ namespace LanvoVik.Controllers.Attendance
     [FromQuery] string academicYear,
     [FromQuery] string term,
     [FromQuery] string className,
-    [FromQuery] string stream,
+    [FromQuery] string? stream,
     [FromQuery] DateTime dateInMonth)
         {
             try
