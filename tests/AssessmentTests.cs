@@ -152,6 +152,7 @@ public class AssessmentTests(ApiFixture api)
         Assert.Equal(["A2ART", "A2ENG"], Texts(await Data("/api/Subjects/class/A2X"), "subjectCode").Order());
         var optional = await Data("/api/Subjects/optional?studentNumber=A2-01&academicYear=2182&term=T1&className=A2X&stream=North");
         Assert.Contains("A2ART", Texts(optional, "subjectCode"));
+        Assert.Contains("A2ART", Texts(await Data("/api/Subjects/optional"), "subjectCode"));
     }
 
     [Fact]

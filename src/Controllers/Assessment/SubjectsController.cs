@@ -228,11 +228,11 @@ namespace LanvoVik.Controllers.Assessment
         /// </summary>
         [HttpGet("optional")]
         public async Task<ActionResult<ApiResponseDTO<IEnumerable<SubjectDTO>>>> GetOptionalSubjects(
-            [FromQuery] string studentNumber,
-            [FromQuery] string academicYear,
-            [FromQuery] string term,
-            [FromQuery] string className,
-            [FromQuery] string stream)
+            [FromQuery] string? studentNumber = null,
+            [FromQuery] string? academicYear = null,
+            [FromQuery] string? term = null,
+            [FromQuery] string? className = null,
+            [FromQuery] string? stream = null)
         {
             var subjects = await _subjectService.GetOptionalSubjectsAsync(studentNumber, academicYear, term, className, stream);
             return Ok(new ApiResponseDTO<IEnumerable<SubjectDTO>>
