@@ -335,6 +335,7 @@ public class AssessmentTests(ApiFixture api)
             entry.EnumerateArray().Select(s => $"{Int(s, "rowNum")} {Text(s, "studentNumber")} {Text(s, "selectedOptionalSubjects")}|" +
                 $"{Text(s, "compulsorySubjects")}|{Text(s, "availableOptionalSubjects")} {Int(s, "optionalCount")}/{Int(s, "availableOptionalCount")}"));
         Assert.Empty((await Get("/api/OptionalSubjects/optional-entry?academicYear=2190&term=T1&className=A10X&stream=North&category=Boarding")).EnumerateArray());
+        Assert.Equal(["A10-01", "A10-02", "A10-03"], Texts(await Get("/api/OptionalSubjects/optional-entry?academicYear=2190&term=T1&className=A10X"), "studentNumber"));
     }
 
     [Fact]

@@ -76,8 +76,8 @@ public class OptionalSubjectsController : ControllerBase
         string academicYear,
         string term,
         string className,
-        string stream,
-        string category)
+        string? stream = null,
+        string? category = null)
     {
         var students = await _optionalSubjectsService.LoadOptionalSubjectsEntryAsync(
             academicYear,
