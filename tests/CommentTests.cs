@@ -310,6 +310,7 @@ public class CommentTests(ApiFixture api)
         Assert.True(all[0].GetProperty("studentTermId").GetInt32() > 0);
         Assert.Equal(["RH-02"], Numbers(await api.GetJson<JsonElement>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=West&category=Boarder")));
         Assert.Empty(await api.GetJson<JsonElement[]>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A&stream=East&category=Boarder"));
+        Assert.Equal(["RH-01", "RH-02"], Numbers(await api.GetJson<JsonElement>("/api/reports/student-info?academicYear=2211&term=T1&class=C11A")).Order());
     }
 
     [Fact]

@@ -150,8 +150,8 @@ namespace LanvoVik.Controllers
             [FromQuery] string academicYear,
             [FromQuery] string term,
             [FromQuery] string @class,
-            [FromQuery] string stream,
-            [FromQuery] string category)
+            [FromQuery] string? stream = null,
+            [FromQuery] string? category = null)
         {
             try
             {
