@@ -211,6 +211,10 @@ public class CommentTests(ApiFixture api)
         Assert.Equal(0, (await Send(HttpMethod.Post, "/api/Comment/copy-periods", Copy("conduct"))).GetProperty("data").GetInt32());
         Assert.Equal(2, (await Send(HttpMethod.Post, "/api/Comment/copy-periods", Copy("Academic"))).GetProperty("data").GetInt32());
         Assert.Equal(2, (await Data("/api/Comment?academicYear=2206&term=T2")).GetArrayLength());
+
+        var sameType = new { sourceAcademicYear = 2206, sourceTerm = "T1", sourceClass = "C6A", sourceCommentType = "Conduct", targetAcademicYear = 2206, targetTerm = "T3", targetClass = "C6B" };
+        Assert.Equal(2, (await Send(HttpMethod.Post, "/api/Comment/copy-periods", sameType)).GetProperty("data").GetInt32());
+        Assert.Equal("Conduct", Str((await Data("/api/Comment?academicYear=2206&term=T3&class=C6B")).EnumerateArray().Single(), "commentType"));
     }
 
     [Fact]

@@ -167,7 +167,7 @@ namespace LanvoVik.DTOs.Admin
         /// <summary>
         /// Target comment type
         /// </summary>
-        public string TargetCommentType { get; set; }
+        public string? TargetCommentType { get; set; }
     }
 
     /// <summary>
