@@ -266,6 +266,13 @@ public class CommentTests(ApiFixture api)
         await Send(HttpMethod.Delete, $"/api/reports/comments/{id}");
         await Send(HttpMethod.Get, $"/api/reports/comments/{id}", expected: HttpStatusCode.NotFound);
         Assert.Equal(["Division one"], Texts(await api.GetJson<JsonElement>("/api/reports/comments?academicYear=2209&term=T1&class=C9A")));
+
+        object Plain(string text) => new { academicYear = "2209", term = "T1", @class = "C9A", commentType = "Head Teacher", minMark = 50, maxMark = 100, commentText = text };
+        await Send(HttpMethod.Post, "/api/reports/comments/save", Plain("Well done"));
+        var plain = (await api.GetJson<JsonElement>("/api/reports/comments?academicYear=2209&term=T1&class=C9A")).EnumerateArray().Single(c => Str(c, "commentText") == "Well done");
+        Assert.False(plain.TryGetProperty("conditionType", out _));
+        await Send(HttpMethod.Put, $"/api/reports/comments/{plain.GetProperty("commentId").GetInt32()}", Plain("Very well done"));
+        Assert.Equal("Very well done", Str(await api.GetJson<JsonElement>($"/api/reports/comments/{plain.GetProperty("commentId").GetInt32()}"), "commentText"));
     }
 
     [Fact]

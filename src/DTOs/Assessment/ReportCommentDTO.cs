@@ -41,8 +41,8 @@ public class SaveReportCommentDto
     /// </summary>
     public decimal MinMark { get; set; }
     public decimal MaxMark { get; set; }
-    public string ConditionType { get; set; }
-    public string ConditionValue { get; set; }
+    public string? ConditionType { get; set; }
+    public string? ConditionValue { get; set; }
     public string CommentText { get; set; }
 }
 
