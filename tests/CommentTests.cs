@@ -356,6 +356,8 @@ public class CommentTests(ApiFixture api)
         Assert.Equal(4, (await Refresh("refresh-with-category", Body(category: "Day"))).GetProperty("rowsAffected").GetInt32());
         Assert.Equal(3, await CachedStudents("2313", "CS13"));
         Assert.Equal(6, (await Refresh("refresh", Body())).GetProperty("rowsAffected").GetInt32());
+        Assert.Equal(6, (await Refresh("refresh-with-stream", new { academicYear = "2313", term = "T1", @class = "CS13" })).GetProperty("rowsAffected").GetInt32());
+        Assert.Equal(6, (await Refresh("refresh-with-category", new { academicYear = "2313", term = "T1", @class = "CS13" })).GetProperty("rowsAffected").GetInt32());
         Assert.True((await Refresh("refresh-all", new { })).GetProperty("rowsAffected").GetInt32() >= 6);
         Assert.Equal(6, (await CacheRows("2313", "CS13")).Count);
 

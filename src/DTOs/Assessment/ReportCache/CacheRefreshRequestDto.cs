@@ -78,15 +78,15 @@ public class CacheClearRequestDto
     public string? Stream { get; set; }
 }
 /// <summary>
-/// The category and stream refresh requests have non-nullable string fields with no defaults, so
-/// unset fields bind as null without nullable warnings.
+/// The category and stream refresh requests require year, term and class; Category and Stream are
+/// optional and bind as null when left out.
 /// </summary>
 public class CacheRefreshWithCategoryRequestDto
 {
     public string AcademicYear { get; set; }
     public string Term { get; set; }
     public string Class { get; set; }
-    public string Category { get; set; }
+    public string? Category { get; set; }
 }
 
 public class CacheRefreshWithStreamRequestDto
@@ -94,6 +94,6 @@ public class CacheRefreshWithStreamRequestDto
     public string AcademicYear { get; set; }
     public string Term { get; set; }
     public string Class { get; set; }
-    public string Stream { get; set; }
+    public string? Stream { get; set; }
 }
 }
