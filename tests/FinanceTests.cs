@@ -279,6 +279,7 @@ public class FinanceTests(ApiFixture api)
         await Pay(await TermId("2080", "T1", "F10A", "F10-03"), 500);
 
         const string list = $"{F}/previous-term-balances?academicYear=2080&fromTerm=T1&toTerm=T2&className=F10A&searchTerm=F10";
+        Assert.Equal(["F10-01", "F10-02"], (await Data($"{F}/previous-term-balances?academicYear=2080&fromTerm=T1&toTerm=T2&className=F10A")).EnumerateArray().Select(r => r.GetProperty("studentNumber").GetString()));
         var pending = await Data(list + "&status=PENDING");
         Assert.Equal(["F10-01", "F10-02"], pending.EnumerateArray().Select(r => r.GetProperty("studentNumber").GetString()));
         Assert.Equal((500m, 200m, 300m, "Active"), (Money(pending[0], "expectedAmount"), Money(pending[0], "paidAmount"), Money(pending[0], "previousBalance"), pending[0].GetProperty("currentStatus").GetString()));

@@ -519,7 +519,7 @@ namespace LanvoVik.Controllers.Finance
         #region Previous Term Balances
 
         [HttpGet("previous-term-balances")]
-        public async Task<IActionResult> GetPreviousTermBalances(string academicYear, string fromTerm, string toTerm, string className, string status, string searchTerm)
+        public async Task<IActionResult> GetPreviousTermBalances(string academicYear, string fromTerm, string toTerm, string className, string? status = null, string? searchTerm = null)
         {
             var result = await _financeService.GetPreviousTermBalancesAsync(
                                     academicYear,
