@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using LanvoVik.Data;
@@ -347,6 +346,10 @@ namespace LanvoVik.Services
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Failed to process client operation: {EntityType}:{EntityId}", op.EntityType, op.EntityId);
+                    // A failed save leaves the operation tracked as added; detach it so the saves that follow don't fail on it again.
+                    if (ex is DbUpdateException)
+                        foreach (var entry in _context.ChangeTracker.Entries<SyncPendingOperation>().Where(e => e.State == EntityState.Added).ToList())
+                            entry.State = EntityState.Detached;
                     results.Add(new OperationResult
                     {
                         ClientTransactionId = op.ClientTransactionId,
@@ -434,8 +437,7 @@ namespace LanvoVik.Services
 
         private static string GenerateAuthToken(int clientId)
         {
-            var data = $"{clientId}:{DateTime.UtcNow.Ticks}:{Guid.NewGuid()}";
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
+            return Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
         }
 
         private static string GenerateSyncToken()
