@@ -58,7 +58,7 @@ namespace LanvoVik.Services
                 {
                     ClientId = existingClient.ClientId,
                     DeviceId = existingClient.DeviceId,
-                    AuthToken = GenerateAuthToken(existingClient.ClientId),
+                    AuthToken = GenerateAuthToken(),
                     RegisteredAt = existingClient.RegisteredAt
                 };
             }
@@ -95,7 +95,7 @@ namespace LanvoVik.Services
             {
                 ClientId = client.ClientId,
                 DeviceId = client.DeviceId,
-                AuthToken = GenerateAuthToken(client.ClientId),
+                AuthToken = GenerateAuthToken(),
                 RegisteredAt = client.RegisteredAt
             };
         }
@@ -435,7 +435,7 @@ namespace LanvoVik.Services
             return lastChange?.ChangedAt;
         }
 
-        private static string GenerateAuthToken(int clientId)
+        private static string GenerateAuthToken()
         {
             return Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
         }
